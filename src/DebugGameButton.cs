@@ -1,0 +1,27 @@
+public static class DebugGameButton
+{
+	public enum Id
+	{
+		/// <summary>
+		/// NULL comes first, so a default Id means no button.
+		/// </summary>
+		NULL,
+		STATIC_COLLISION,
+		LARGE_DYNAMIC_COLLISION,
+		TAIL_COLLECTION,
+		TAIL_EJECTION,
+		GRASS_UPDATE,
+		COLLISION_PROFILER,
+		COLLISION_TEST,
+		CONTACT_CULLING,
+		AUTO_DRIVE,
+		SHOW_HIERARCHY,
+		DYNAMIC_ITEMS_UPDATE,
+		SMALL_DYNAMIC_COLLISION,
+		COLLECTABLE_ITEMS_UPDATE,
+		SHOW_PROFILER,
+		TEST_TOGGLE,
+		MOWER_SHAKE,
+		MOWER_FLICK,
+	}
+}

@@ -1,0 +1,8 @@
+/// <summary>
+/// Moves from waiting, to initialising, to finished.
+/// </summary>
+public enum InitialisationState {
+	WAITING_TO_START,
+	INITIALISING,
+	FINISHED
+}

@@ -1,0 +1,8 @@
+/// <summary>
+/// Encryption a saved object asks for through IPersistent.encryption.
+/// </summary>
+public enum MirevexEncryption{
+	None,
+	XOR,
+	AES
+}

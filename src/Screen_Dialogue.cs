@@ -1,0 +1,11 @@
+using UnityEngine;
+using Spine;
+
+
+/// <summary>
+/// Has no members of its own; all behaviour comes from ScreenBase.
+/// </summary>
+public class Screen_Dialogue : ScreenBase 
+{
+
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+using Mirevex;
+
+/// <summary>
+/// Has no members of its own, so everything comes from ScreenBase.
+/// </summary>
+public class Screen_RealMoneyShop : ScreenBase
+{
+}

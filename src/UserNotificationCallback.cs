@@ -1,0 +1,4 @@
+/// <summary>
+/// Parameterless callback for a user notification.
+/// </summary>
+public delegate void UserNotificationCallback();
