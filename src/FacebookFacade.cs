@@ -424,7 +424,7 @@ public class FacebookFacade : MonoBehaviour {
 		return url;
 	}
 	
-	public void GetProfilePic(string type, Action<Texture2D> onResult, Func<float, bool> onProgress)
+	public void GetProfilePic(string type, Action<Texture2D> onResult, Func<float, bool> onProgress = null)
 	{
 		// A null cached texture counts as a miss, so a failed download is retried on the next
 		// call.
@@ -457,7 +457,7 @@ public class FacebookFacade : MonoBehaviour {
 	/// <summary>
 	/// Pictures for other users are never cached.
 	/// </summary>
-	public void GetProfilePic(string facebookID, string type, Action<Texture2D> onResult, Func<float, bool> onProgress)
+	public void GetProfilePic(string facebookID, string type, Action<Texture2D> onResult, Func<float, bool> onProgress = null)
 	{
 		DownloadProfilePic(facebookID, type, onResult, onProgress);
 	}

@@ -1,7 +1,6 @@
 using UnityEngine;
 using MirevexEngine;
 using MirevexPhysics;
-using UniExtensions;
 
 /* 
  * Area of garden where collision can happen. Use this as probing region for object that can roll, slide, or stick

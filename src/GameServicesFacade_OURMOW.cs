@@ -1,6 +1,5 @@
 using UnityEngine;
 using GameDefines;
-using UniExtensions;
 
 public class GameServicesFacade_OURMOW : GameServicesFacade
 {

@@ -300,9 +300,9 @@ public class GardenMaterialManager : MonoBehaviour, ConfigData.ITarget
 		{
 			foreach (GardenMaterial material in _materials)
 			{
-				// Materials with id None are left out. On duplicate ids the later entry replaces
+				// Materials with id Null are left out. On duplicate ids the later entry replaces
 				// the earlier one.
-				if (material.Id != GardenMaterialId.None)
+				if (material.Id != GardenMaterialId.Null)
 				{
 					_materialDict[material.Id] = material;
 				}

@@ -579,12 +579,3 @@ public abstract class MowerTailNode : MonoBehaviour, IMowerTailNodeAnchor, Colli
     }
 
 }
-
-public interface IMowerTailNodeAnchor
-{
-    Vector3 Position { get; }
-    Quaternion Rotation { get; }
-    Vector3 Up { get; }
-    Vector3 Forward { get; }
-    Vector3 Velocity { get; }
-}

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System;
 using UnityEngine;
 using GameDefines;
-using P31RestKit;
 
 /// <summary>
 /// Results screen that plays the end-of-level tally as a per-frame state machine and applies the

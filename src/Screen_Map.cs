@@ -3,10 +3,7 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 
-using Game;
-using Game.ZDC;
 
-using TouchScript;
 
 //attach to UIPanel that is used to manage navigation among screens
 public class Screen_Map : ProjectScreenBase

@@ -1,4 +1,3 @@
-using Mirevex;
 using UnityEngine;
 
 /// <summary>

@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections;
 using System.Text;
-using Mirevex;
 
 /// <summary>
 /// Greys out a target screen and disables its buttons until a test request succeeds, then restores

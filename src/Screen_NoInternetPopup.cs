@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Text;
-using Mirevex;
 
 /// <summary>
 /// Error popup whose body text is picked by mode; it can be shown by hand or reached through the

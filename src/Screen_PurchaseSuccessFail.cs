@@ -1,6 +1,5 @@
 using UnityEngine;
 using GameDefines;
-using Mirevex;
 
 /// <summary>
 /// Shows the result of a purchase using the static flags that the caller sets before showing the

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Mirevex;
 
 /// <summary>
 /// Has no members of its own, so everything comes from ScreenBase.
