@@ -67,6 +67,9 @@ namespace UnityEngine
 
 		public Component AddComponent(Type type)
 		{
+			foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
+				if (GetComponent(req.m_Type0) == null)
+					AddComponent(req.m_Type0);
 			Component c = (Component)Activator.CreateInstance(type, true);
 			c._gameObject = this;
 			_components.Add(c);
