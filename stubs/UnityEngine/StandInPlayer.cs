@@ -432,10 +432,20 @@ namespace UnityEngine
 			return c;
 		}
 
+		/// <summary>
+		/// The engine's and the UI library's stand-in types, as opposed to the game's own.
+		/// </summary>
 		static bool IsStandInType(Type t)
 		{
-			return t.Namespace == "UnityEngine";
+			return t.Namespace == "UnityEngine" || (t.Namespace == null && NGUI_BASES.Exists(b => b.IsAssignableFrom(t)));
 		}
+
+		static readonly List<Type> NGUI_BASES = new List<Type>
+		{
+			typeof(UIWidget), typeof(UIButton), typeof(UIToggle), typeof(UIPopupList), typeof(UIPanel), typeof(UIRoot),
+			typeof(UIGrid), typeof(UIDragObject), typeof(UIScrollView), typeof(UIProgressBar), typeof(UICamera),
+			typeof(UITweener), typeof(UIAtlas)
+		};
 
 		static IEnumerable<FieldInfo> SerializedFields(Type type)
 		{
