@@ -802,7 +802,7 @@ public class Screen_HUD : ScreenBase, Screen_HUDMessage.IMessageProvider
             // The pitch rises only over the last quarter of the round. With a max time of 120, the
             // start point is 90; at 105 s elapsed the ease input is 15/30, the cubic ease gives
             // 0.125, and the pitch is 1 + 0.125 * 0.3 = 1.0375, reaching 1.3 at 120.
-            SoundManager.SetPitchMusic(PITCH_BASE + (Easing.Ease(Easing.EaseType.EaseInCubic, Mathf.Max(0, _timer._pTimeElapsed - startPoint), _timer._pMaxTime - startPoint, 0, 1) * PITCH_ADDITION));
+            SoundManager.SetPitchMusic(PITCH_BASE + (Easing.Ease(Easing.EaseType.InCubic, Mathf.Max(0, _timer._pTimeElapsed - startPoint), _timer._pMaxTime - startPoint, 0, 1) * PITCH_ADDITION));
         }
     }
 

@@ -209,7 +209,7 @@ public class Screen_Map : ProjectScreenBase
 			{
 				// The tween lasts 0.5 s with an ease-out cubic and stays between _maxScrolly and
 				// 192 throughout.
-				float newY = Mathf.Lerp(_baseY, _targetY, Easing.Ease(Easing.EaseType.EaseOutCubic, time, duration, 0, 1));
+				float newY = Mathf.Lerp(_baseY, _targetY, Easing.Ease(Easing.EaseType.OutCubic, time, duration, 0, 1));
 				if(newY < _maxScrolly) newY = _maxScrolly;
 				if(newY > 192) newY = 192;
 				Vector3 scrollPos = _scrollTransform.localPosition;
