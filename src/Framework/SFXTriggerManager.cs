@@ -2,7 +2,7 @@ using UnityEngine;
 
 /// <summary>
 /// Fires the game's named sound triggers, 2D (interface) sounds and sounds in the world, each as a
-/// one-shot on the manager's own source.
+/// one-shot on the manager's own source. It lasts across scene loads.
 /// </summary>
 public class SFXTriggerManager : MonoBehaviour
 {
@@ -18,6 +18,7 @@ public class SFXTriggerManager : MonoBehaviour
 	private void Awake()
 	{
 		_instance = this;
+		DontDestroyOnLoad(gameObject);
 		_source = gameObject.EnsureComponent<AudioSource>();
 		_source.playOnAwake = false;
 	}
