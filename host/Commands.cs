@@ -1,10 +1,13 @@
 using System;
 using System.Globalization;
 using System.IO;
+using System.Reflection;
+using System.Text;
 using UnityEngine;
+using Object = UnityEngine.Object;
 
 /// <summary>
-/// The start's commands: frames N, wait S, focus false|true, quit.
+/// The start's commands: frames N, wait S, click Type.Method [arg], look, focus false|true, quit.
 /// </summary>
 public static class Commands
 {
@@ -34,6 +37,12 @@ public static class Commands
 			case "wait":
 				StandInPlayer.Wait(float.Parse(words[1], CultureInfo.InvariantCulture));
 				break;
+			case "click":
+				Console.Out.WriteLine(Click(words[1], words.Length > 2 ? words[2] : null));
+				break;
+			case "look":
+				Console.Out.Write(Look());
+				break;
 			case "focus":
 				StandInPlayer.Broadcast("OnApplicationFocus", bool.Parse(words[1]));
 				StandInPlayer.Broadcast("OnApplicationPause", !bool.Parse(words[1]));
@@ -45,5 +54,58 @@ public static class Commands
 				break;
 		}
 		return true;
+	}
+
+	/// <summary>
+	/// Calls a public handler on the active instance of a component type, as a button's click delegate
+	/// does; the argument, if any, is converted to the handler's parameter type.
+	/// </summary>
+	public static string Click(string target, string arg)
+	{
+		int dot = target.LastIndexOf('.');
+		Type type = dot > 0 ? typeof(ScreenBase).Assembly.GetType(target.Substring(0, dot)) : null;
+		if (type == null)
+			return "click: no type " + target;
+		string methodName = target.Substring(dot + 1);
+		int argCount = arg == null ? 0 : 1;
+		MethodInfo method = type.GetMethod(methodName, BindingFlags.Public | BindingFlags.Instance, null,
+			argCount == 0 ? Type.EmptyTypes : FindParameterTypes(type, methodName), null);
+		if (method == null)
+			return "click: " + type.Name + " has no public handler " + methodName + " taking " + argCount + " argument(s)";
+		Object[] instances = Object.FindObjectsOfType(type);
+		if (instances.Length == 0)
+			return "click: no active " + type.Name;
+		object[] args = argCount == 0 ? new object[0] : new object[] { Convert.ChangeType(arg, method.GetParameters()[0].ParameterType, CultureInfo.InvariantCulture) };
+		method.Invoke(instances[0], args);
+		return "clicked " + target + (arg != null ? " " + arg : "");
+	}
+
+	static Type[] FindParameterTypes(Type type, string methodName)
+	{
+		foreach (MethodInfo m in type.GetMethods(BindingFlags.Public | BindingFlags.Instance))
+			if (m.Name == methodName && m.GetParameters().Length == 1)
+				return new[] { m.GetParameters()[0].ParameterType };
+		return new[] { typeof(string) };
+	}
+
+	/// <summary>
+	/// What the player would read: the flow's location and each shown screen with its active labels.
+	/// </summary>
+	public static string Look()
+	{
+		StringBuilder sb = new StringBuilder();
+		FlowFacade flow = Facades<FlowFacade>.Instance;
+		sb.AppendLine("Location: " + (flow != null ? flow._pCurrentLocation : "(no flow)"));
+		ScreenFacade screens = Facades<ScreenFacade>.Instance;
+		if (screens == null)
+			return sb.ToString();
+		foreach (ScreenBase screen in screens._pShowingScreens)
+		{
+			sb.AppendLine("  [" + screen.name + "]");
+			foreach (UILabel label in screen.GetComponentsInChildren<UILabel>())
+				if (label.enabled && !string.IsNullOrEmpty(label.text))
+					sb.AppendLine("    " + label.name + ": " + label.text.Replace("\n", " / "));
+		}
+		return sb.ToString();
 	}
 }

@@ -11,7 +11,7 @@ public class Screen_Splash2 : ScreenBase
 		base.Update();
 
 		// Moves on as soon as the exit tween begins.
-		if (_pCurrentTweenType == TWEEN_EXIT)
+		if (_pCurrentTweenType == ScreenTweenType.TweenOut)
 		{
 			Navigate("Continue");
 		}

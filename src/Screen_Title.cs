@@ -326,7 +326,7 @@ public class Screen_Title : ProjectScreenBase
 		
 		if (DailyRewardFacade.Instance.canCollectReward())
 		{
-			if (_pCurrentTweenType == TweenTypes.NONE)
+			if (_pCurrentTweenType == ScreenTweenType.NONE)
 			{
 				Navigate("DailyReward");
 			}  

@@ -56,10 +56,8 @@ public class DatabaseManager : MonoBehaviour
 	public static DatabaseManager Instance { get; private set; }
 
 	/// <summary>
-	/// FacebookFacade and GlobalDefines are the game's own, built after this stand-in, so they are
-	/// reached by name.
+	/// GlobalDefines is the game's own, built after this stand-in, so it is reached by name.
 	/// </summary>
-	static readonly Type FACEBOOK_FACADE_TYPE = typeof(DatabaseManager).Assembly.GetType("FacebookFacade");
 	static readonly Type GLOBAL_DEFINES_TYPE = typeof(DatabaseManager).Assembly.GetType("GameDefines.GlobalDefines");
 
 	string _userId = null;
@@ -100,7 +98,7 @@ public class DatabaseManager : MonoBehaviour
 			RaiseLoginStatusChanged(ELoginStatusChange.LOGOUT_PRE_LOGIN, null);
 		}
 
-		MonoBehaviour facebook = FACEBOOK_FACADE_TYPE != null ? (MonoBehaviour)FindObjectOfType(FACEBOOK_FACADE_TYPE) : null;
+		FacebookFacade facebook = Facades<FacebookFacade>.Instance;
 		if (facebook == null)
 		{
 			Debug.LogError(LOG_TAG + "No FacebookFacade to log in with");
@@ -113,9 +111,9 @@ public class DatabaseManager : MonoBehaviour
 		{
 			if (onResult != null) { onResult(); }
 
-			string id = (string)FACEBOOK_FACADE_TYPE.GetProperty("_pUserId").GetValue(facebook);
-			string name = (string)FACEBOOK_FACADE_TYPE.GetProperty("_pUserName").GetValue(facebook);
-			if (!(bool)FACEBOOK_FACADE_TYPE.GetProperty("_pIsLoggedIn").GetValue(facebook) || string.IsNullOrEmpty(id))
+			string id = facebook._pUserId;
+			string name = facebook._pUserName;
+			if (!facebook._pIsLoggedIn || string.IsNullOrEmpty(id))
 			{
 				Debug.LogWarning(LOG_TAG + "Facebook login failed");
 				if (onDone != null) { onDone(); }
@@ -125,15 +123,14 @@ public class DatabaseManager : MonoBehaviour
 			ServiceReplies.Post(() => AnswerLogin(id, name, onDone));
 		};
 
-		FACEBOOK_FACADE_TYPE.GetMethod("Login").Invoke(facebook, new object[] { onFacebookResult, true, true });
+		facebook.Login(onFacebookResult, true, true);
 	}
 
 	public void FacebookLogout()
 	{
-		MonoBehaviour facebook = FACEBOOK_FACADE_TYPE != null ? (MonoBehaviour)FindObjectOfType(FACEBOOK_FACADE_TYPE) : null;
-		if (facebook != null)
+		if (Facades<FacebookFacade>.Instance != null)
 		{
-			FACEBOOK_FACADE_TYPE.GetMethod("Logout").Invoke(facebook, null);
+			Facades<FacebookFacade>.Instance.Logout();
 		}
 
 		Debug.Log(LOG_TAG + "Logged out " + _userId);

@@ -22,6 +22,12 @@ public class TrackingFacade : MonoBehaviour, ILocationHandler
 	public string _pCurrentLocation { get; private set; }
 	public string _pPreviousLocation { get; private set; }
 
+	void Awake()
+	{
+		Facades<TrackingFacade>.Register(this);
+		FlowFacade.AddLocationHandler(this);
+	}
+
 	public void LogMetric(string name, string category, bool timed = false)
 	{
 		string key = category + ": " + name;

@@ -24,6 +24,16 @@ namespace UnityEngine
 
 		public static string dataPath { get { return Path.Combine(AppContext.BaseDirectory, "Resources"); } }
 
+		public static string loadedLevelName { get { return StandInPlayer.CurrentScene; } }
+
+		/// <summary>
+		/// Destroys the objects not kept with DontDestroyOnLoad and builds the named scene.
+		/// </summary>
+		public static void LoadLevel(string name)
+		{
+			StandInPlayer.LoadScene(name);
+		}
+
 		public static void OpenURL(string url)
 		{
 			Debug.Log("Application.OpenURL: " + url);
