@@ -8,7 +8,7 @@ using Object = UnityEngine.Object;
 /// (managers, facades, the UI root with every screen) is built once and kept across scene loads;
 /// the menu scene is empty, and each garden is its own scene.
 /// </summary>
-public static class Scenes
+public static partial class Scenes
 {
 	public const string FRONT_END = "FrontEnd";
 	public const string MENU = "Menu";
@@ -35,6 +35,7 @@ public static class Scenes
 		facebook._initOnStart = true;
 		Place<ScreenFacade>(managers);
 		Place<FlowSceneLoader>(managers);
+		PlaceProgressionManagers(managers);
 
 		GameObject uiRoot = StandInPlayer.Place<UIRoot>("UI Root").gameObject;
 		Object.DontDestroyOnLoad(uiRoot);
@@ -54,6 +55,8 @@ public static class Scenes
 			loading._defaultStatusText = "Loading.Default";
 			loading._updatingStatusText = "Loading.Updating";
 		}
+
+		WireProgressionScreens(uiRoot);
 
 		Place<FlowFacade>(managers);
 	}

@@ -7,7 +7,7 @@ using UnityEngine;
 /// it shows, its data for the location handlers and its named links. Following a link calls every
 /// location handler in order of priority, then shows the new location's screens; "<<" goes back.
 /// A link can have several targets, each with "when" conditions on the flow variables; the first that
-/// holds is taken.
+/// holds is taken. A location marked "transient" (a purchase under way) is not gone back to.
 /// </summary>
 public class FlowFacade : MonoBehaviour, IFlowManager
 {
@@ -214,7 +214,7 @@ public class FlowFacade : MonoBehaviour, IFlowManager
 		foreach (ILocationHandler handler in handlers)
 			handler.ChangeLocation(previous, ref current, linkName, link, FindFlowData(current) ?? EmptyObject());
 
-		if (!isBack && previous != null)
+		if (!isBack && previous != null && !FindFlowData(previous).TryGetBool("transient", false))
 			_history.Add(previous);
 		_currentLocation = current;
 		Debug.Log(LOG_TAG + (previous ?? "(start)") + " -" + (linkName ?? "") + "-> " + current);

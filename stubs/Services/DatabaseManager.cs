@@ -6,7 +6,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using System.Text.Json.Nodes;
 using UnityEngine;
 
@@ -54,11 +53,6 @@ public class DatabaseManager : MonoBehaviour
 	public static event Action _pOnFailedLoggedInRequest;
 
 	public static DatabaseManager Instance { get; private set; }
-
-	/// <summary>
-	/// GlobalDefines is the game's own, built after this stand-in, so it is reached by name.
-	/// </summary>
-	static readonly Type GLOBAL_DEFINES_TYPE = typeof(DatabaseManager).Assembly.GetType("GameDefines.GlobalDefines");
 
 	string _userId = null;
 	bool _isReady = false;
@@ -473,14 +467,7 @@ public class DatabaseManager : MonoBehaviour
 	/// </summary>
 	static int CurrentMissionIndex()
 	{
-		const BindingFlags STATIC = BindingFlags.Public | BindingFlags.Static;
-		PropertyInfo property = GLOBAL_DEFINES_TYPE != null ? GLOBAL_DEFINES_TYPE.GetProperty("_pCurrentMissionIndex", STATIC) : null;
-		if (property != null)
-		{
-			return (int)property.GetValue(null);
-		}
-		FieldInfo field = GLOBAL_DEFINES_TYPE != null ? GLOBAL_DEFINES_TYPE.GetField("_pCurrentMissionIndex", STATIC) : null;
-		return field != null ? (int)field.GetValue(null) : 0;
+		return GameDefines.GlobalDefines._pCurrentMissionIndex;
 	}
 
 	#endregion

@@ -36,8 +36,9 @@ public class FlowTests
 		Assert.True(FrontEnd.IsShowing("Screen_IntroLoading"));
 		Assert.False(FrontEnd.IsShowing("Screen_Splash2"));
 
+		// Once shown, the title offers a fresh save its first daily reward.
 		StandInPlayer.Wait(1.0f);
-		Assert.Equal("Title", FrontEnd.Location);
+		Assert.Equal("DailyReward", FrontEnd.Location);
 		Assert.Equal("Menu", StandInPlayer.CurrentScene);
 		Assert.Equal(0, StandInPlayer.ExceptionCount);
 	}
