@@ -56,6 +56,18 @@ public static class Unibiller
 	}
 
 	/// <summary>
+	/// For tests only: a fresh start of the program, with no purchase approved and no one listening
+	/// for the purchase events (the screens of a run before have gone).
+	/// </summary>
+	public static void StandInReset()
+	{
+		_isNextPurchaseApproved = false;
+		onPurchaseCompleteEvent = null;
+		onPurchaseFailed = null;
+		onPurchaseCancelled = null;
+	}
+
+	/// <summary>
 	/// For tests only: the next purchase is paid.
 	/// </summary>
 	public static void StandInApproveNextPurchase()

@@ -49,8 +49,9 @@ namespace UnityEngine
 
 		public override bool Equals(object other)
 		{
-			Object o = other as Object;
-			return (o == null && other == null) || this == o;
+			if (other != null && !(other is Object))
+				return false;
+			return this == (Object)other;
 		}
 
 		public override int GetHashCode()

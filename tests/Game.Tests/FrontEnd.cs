@@ -10,7 +10,26 @@ public static class FrontEnd
 	public static void Start()
 	{
 		StandInPlayer.Reset();
+		Unibiller.StandInReset();
 		string save = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+		Environment.SetEnvironmentVariable("GAME_SAVE_DIR", save);
+		Scenes.RegisterAll();
+		StandInPlayer.LoadScene(Scenes.FRONT_END);
+		StandInPlayer.Step();
+	}
+
+	/// <summary>
+	/// Starts the game again on a copy of the save folder, as a new run of the program would find it.
+	/// </summary>
+	public static void Restart()
+	{
+		string saved = Environment.GetEnvironmentVariable("GAME_SAVE_DIR");
+		string save = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(save);
+		foreach (string file in Directory.GetFiles(saved))
+			File.Copy(file, Path.Combine(save, Path.GetFileName(file)));
+		StandInPlayer.Reset();
+		Unibiller.StandInReset();
 		Environment.SetEnvironmentVariable("GAME_SAVE_DIR", save);
 		Scenes.RegisterAll();
 		StandInPlayer.LoadScene(Scenes.FRONT_END);
