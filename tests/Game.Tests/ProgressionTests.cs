@@ -282,6 +282,27 @@ public class ProgressionTests
 		Assert.Equal(4, fuelManager.Instance.getFuelCount());
 	}
 
+	[Fact]
+	public void DialogueTellsItsStoryPageByPageThenEnds()
+	{
+		StartAtBoosts();
+		Screen_DialogueOverlay dialogue = Screen_DialogueOverlay._pInstance;
+		bool isDone = false;
+
+		dialogue.BeginStory("Tutorial3_mapScreen3");
+		dialogue.setOnComplete(delegate() { isDone = true; });
+		StandInPlayer.Wait(0.5f);
+		Assert.Equal("You've learnt it all!", dialogue._leftDialogueLabel.text);
+		Assert.Equal("The Farmer", dialogue._leftNameLabel.text);
+
+		dialogue.OnNextPressed();
+		StandInPlayer.Wait(1.0f);
+		Assert.Equal("Daisy", dialogue._rightNameLabel.text);
+		dialogue.OnNextPressed();
+		StandInPlayer.Wait(0.5f);
+		Assert.True(isDone);
+	}
+
 	#endregion
 
 	#region Rules
