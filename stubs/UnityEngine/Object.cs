@@ -50,7 +50,9 @@ namespace UnityEngine
 		public override bool Equals(object other)
 		{
 			Object o = other as Object;
-			return (o == null && other == null) || this == o;
+			if (ReferenceEquals(o, null) && other != null)
+				return false;
+			return this == o;
 		}
 
 		public override int GetHashCode()
