@@ -1,0 +1,151 @@
+using UnityEngine;
+using Xunit;
+
+public class MissionTests
+{
+	[Fact]
+	public void AMissionIsPlayedFromLoadingThroughPauseToItsResultsAndBackToTheMap()
+	{
+		Mission.Play(0);
+		Assert.True(Mission.Session._pIsPlaying);
+
+		Commands.Click("Screen_HUD.OnMenuPressed", null);
+		float timeLeft = Mission.Session._pTimeRemaining;
+		StandInPlayer.Wait(1.0f);
+		Assert.Equal("Pause", FrontEnd.Location);
+		Assert.Equal(timeLeft, Mission.Session._pTimeRemaining);
+		Commands.Click("Screen_HUD.continueGame", null);
+		Assert.Equal("Playing", FrontEnd.Location);
+
+		Mission.MowRows();
+		Assert.True(Mission.Until(() => FrontEnd.Location == "GameOver", 10.0f));
+		Assert.True(Mission.Session._pHasWon);
+		Assert.True(Mission.Goal<MissionGoal_Mow>()._pIsAchieved && Mission.Goal<MissionGoal_Points>()._pIsAchieved
+			&& Mission.Goal<MissionGoal_Combo>()._pIsAchieved && Mission.Goal<MissionGoal_Time>()._pIsAchieved);
+
+		StandInPlayer.Wait(20.0f);
+		float score = ManagerPoints._pInstance._pTotalMissionScore;
+		Assert.Equal((int)score, (int)playerProgressionFacade.Instance._pCurrentMissionHighScore);
+		Assert.Contains("_scoreLabelScore: " + Mathf.RoundToInt(ManagerPoints._pInstance._pTotalComboScore), Commands.Look());
+
+		Commands.Click("Screen_GameOver.OnContinuePressed", null);
+		Assert.Equal("Map", FrontEnd.Location);
+		Assert.Null(MissionManager._pInstance._pCurrentSession);
+		Assert.Equal(0, StandInPlayer.ExceptionCount);
+	}
+
+	[Fact]
+	public void RunningOutOfTimeEndsTheSessionLostWithTheGoalsLeftUnmet()
+	{
+		Mission.Play(6);
+		Mission.Session._pTimeRemaining = 0.5f;
+		StandInPlayer.Wait(1.0f);
+
+		Assert.True(Mission.Session._pIsFinished);
+		Assert.False(Mission.Session._pHasWon);
+		Assert.False(Mission.Goal<MissionGoal_Combo>()._pIsAchieved || Mission.Goal<MissionGoal_Mow>()._pIsAchieved
+			|| Mission.Goal<MissionGoal_Points>()._pIsAchieved || Mission.Goal<MissionGoal_Time>()._pIsAchieved);
+		Assert.True(Mission.Until(() => FrontEnd.Location == "GameOver", 10.0f));
+		Assert.Equal(LocalisationFacade.Instance.GetString("Results.SubtitleOutOfTime"), Screen_GameOver._pInstance._subTitle.text);
+	}
+
+	[Fact]
+	public void GrassCutByTheBladeScoresTenPerSquareMetreTimesAComboMultiplierBankedWhenMowingStops()
+	{
+		Mission.Play(0);
+		Mission.Steer(false, false, 4.0f);
+
+		float grass = Mission.Session._pGrassCollected;
+		Assert.True(grass > 0.0f);
+		Assert.Equal(100.0f * grass / GrassManager.Instance._pTotalGrass, Mission.Session._pGrassCollectedPercent, 3);
+		Assert.True(ManagerPoints._pInstance._pTotalGameplayScore > ManagerPoints.POINTS_PER_GRASS * grass);
+		Assert.Equal("x2", Screen_HUD.Instance._score._labelScoreMultiplier.text);
+		Assert.Equal(0.0f, ManagerPoints._pInstance._pTotalComboScore);
+
+		Assert.True(Mission.Until(() => ManagerPoints._pInstance._pTotalComboScore > 0.0f, 6.0f));
+		Assert.Equal(ManagerPoints._pInstance._pTotalGameplayScore, ManagerPoints._pInstance._pTotalComboScore);
+		Assert.Equal(ManagerPoints._pInstance._pTotalComboScore, ManagerPoints._pInstance._pBestComboScore);
+	}
+
+	[Fact]
+	public void DestroyGoalIsMetWhenTheBladeHasMownDownEveryWeed()
+	{
+		Mission.Play(2);
+		MissionGoal_Destroy weeds = Mission.Goal<MissionGoal_Destroy>();
+		Mission.Steer(false, false, 4.5f);
+		Assert.False(weeds._pIsAchieved);
+		Assert.Equal(2.0f / 3.0f, weeds._pCurrentProgress, 3);
+
+		Assert.True(Mission.Until(() => Mission.Session._pIsFinished, 3.0f));
+		Assert.True(weeds._pIsAchieved);
+		Assert.True(Mission.Session._pHasWon);
+	}
+
+	[Fact]
+	public void CollectGoalIsMetWhenTheMowerHasPickedUpItsTarget()
+	{
+		Mission.Play(1);
+		int cowBells = playerProgressionFacade.Instance._pPlayerCowBells;
+		MissionGoal_Collect cowbells = Mission.Goal<MissionGoal_Collect>();
+		Mission.Steer(false, false, 2.5f);
+		Assert.False(cowbells._pIsAchieved);
+		Assert.Equal(0.5f, cowbells._pCurrentProgress);
+
+		Mission.Steer(false, false, 1.5f);
+		Assert.True(cowbells._pIsAchieved);
+		Assert.Equal(cowBells + 10, playerProgressionFacade.Instance._pPlayerCowBells);
+	}
+
+	[Fact]
+	public void ExitGoalIsMetWhenTheMowerDrivesThroughTheGate()
+	{
+		Mission.Play(4);
+		MissionGoal_Exit exit = Mission.Goal<MissionGoal_Exit>();
+		Mission.Steer(false, false, 5.4f);
+		Mission.Steer(true, false, 1.3f);
+		Assert.False(exit._pIsAchieved);
+
+		Mission.Steer(false, false, 3.0f);
+		Assert.True(exit._pIsAchieved);
+		Assert.True(Mission.Session._pHasWon);
+	}
+
+	[Fact]
+	public void BoostGoalIsMetWhenMowingWithoutABreakFillsThePowerPlayBar()
+	{
+		Mission.Play(7, true);
+		MissionGoal_Boost powerPlay = Mission.Goal<MissionGoal_Boost>();
+		Mission.Steer(false, false, 10.0f);
+		Assert.False(powerPlay._pIsAchieved);
+
+		Mission.Play(7, true);
+		powerPlay = Mission.Goal<MissionGoal_Boost>();
+		Mission.MowRows();
+		Assert.True(powerPlay._pIsAchieved);
+	}
+
+	[Fact]
+	public void HealthGoalIsLostWhenACrashTakesTheMowerBelowItsTarget()
+	{
+		Mission.Play(8);
+		Mission.Steer(false, false, 7.0f);
+
+		Assert.InRange(Mission.Mower._pMowerHealth, 1.0f, 79.0f);
+		Assert.True(Mission.Session._pIsFinished);
+		Assert.False(Mission.Goal<MissionGoal_Health>()._pIsAchieved);
+		Assert.False(Mission.Session._pHasWon);
+	}
+
+	[Fact]
+	public void HealthGoalIsMetWhenTheSessionEndsWithHealthToSpare()
+	{
+		Mission.Play(8);
+		Mission.Steer(false, false, 2.0f);
+		Assert.False(Mission.Goal<MissionGoal_Health>()._pIsAchieved);
+
+		Mission.Session._pTimeRemaining = 0.5f;
+		StandInPlayer.Wait(1.0f);
+		Assert.True(Mission.Goal<MissionGoal_Health>()._pIsAchieved);
+		Assert.True(Mission.Session._pHasWon);
+	}
+}
