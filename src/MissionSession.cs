@@ -5,7 +5,8 @@ using UnityEngine;
 /// One play of a mission: it starts the mission's goals, the mower and the HUD, runs the clock and
 /// the goals while playing, counts the grass cut, and finishes when time runs out, the mower is
 /// wrecked, a required goal can no longer be achieved, or the goals are done. The flow sets its state
-/// (INTRO, PLAYING, PAUSED); playing again after finishing extends it.
+/// (INTRO, PLAYING, PAUSED); the game changers already taken apply as play starts, and playing again
+/// after finishing extends it.
 /// </summary>
 public class MissionSession
 {
@@ -20,6 +21,7 @@ public class MissionSession
 	private string _state = STATE_INTRO;
 	private bool _isFinished;
 	private bool _hasWon;
+	private bool _hasStarted;
 	private float _timeLimit;
 	private float _timeRemaining;
 	private float _grassCollected;
@@ -110,6 +112,30 @@ public class MissionSession
 		}
 		_state = state;
 		ApplyState();
+		if (state == STATE_PLAYING && !_hasStarted)
+		{
+			_hasStarted = true;
+			ApplyActiveGameChangers();
+		}
+	}
+
+	/// <summary>
+	/// Game changers taken before the mission (on the brief) take effect as play starts.
+	/// </summary>
+	private void ApplyActiveGameChangers()
+	{
+		if (GameChangers._pGameChangerGrass)
+		{
+			GameplayEvents._pGameChangerActivated.OnEvent(GameDefines.EGameChangerType.GRASS);
+		}
+		if (GameChangers._pGameChangerTime)
+		{
+			GameplayEvents._pGameChangerActivated.OnEvent(GameDefines.EGameChangerType.TIME);
+		}
+		if (GameChangers._pGameChangerScore)
+		{
+			GameplayEvents._pGameChangerActivated.OnEvent(GameDefines.EGameChangerType.SCORE);
+		}
 	}
 
 	private void ApplyState()

@@ -50,6 +50,23 @@ public class MissionTests
 	}
 
 	[Fact]
+	public void GameChangersTakenBeforeTheMissionAddGrassAndTimeAsPlayStarts()
+	{
+		GameChangers.ApplyGameChanger(GameDefines.EGameChangerType.GRASS, GameChangers.EPopupAction.NONE, null);
+		GameChangers.ApplyGameChanger(GameDefines.EGameChangerType.TIME, GameChangers.EPopupAction.NONE, null);
+		try
+		{
+			Mission.Play(0);
+			Assert.Equal(0.25f * Mission.Goal<MissionGoal_Mow>()._pGrassCollectedTarget, Mission.Session._pGrassCollected, 3);
+			Assert.InRange(Mission.Session._pTimeRemaining, 134.0f, 135.0f);
+		}
+		finally
+		{
+			GameChangers.LoadGameChangerStates(false, false, false);
+		}
+	}
+
+	[Fact]
 	public void GrassCutByTheBladeScoresTenPerSquareMetreTimesAComboMultiplierBankedWhenMowingStops()
 	{
 		Mission.Play(0);
