@@ -13,15 +13,13 @@ public static class Mission
 	public static MowerFacade Mower { get { return Facades<MowerFacade>.Instance; } }
 
 	/// <summary>
-	/// With isTutorialDone, the player has played through the tutorial (whose first mission hides the
-	/// HUD's mow bar).
+	/// The player has played through the tutorial, whose missions change the HUD and the results.
 	/// </summary>
-	public static void Play(int missionIndex, bool isTutorialDone = false)
+	public static void Play(int missionIndex)
 	{
 		FrontEnd.Start();
 		StandInPlayer.Wait(3.5f);
-		if (isTutorialDone)
-			playerProgressionFacade.Instance._pTutorialLevel = 10;
+		playerProgressionFacade.Instance._pTutorialLevel = 10;
 		GameDefines.GlobalDefines.SetCurrentMission(missionIndex);
 		// The brief's "InGame" link (a front-end location) leads here.
 		typeof(FlowFacade).GetMethod("ChangeLocation", BindingFlags.NonPublic | BindingFlags.Instance)

@@ -45,7 +45,10 @@ public class MissionTests
 		Assert.False(Mission.Session._pHasWon);
 		Assert.False(Mission.Goal<MissionGoal_Combo>()._pIsAchieved || Mission.Goal<MissionGoal_Mow>()._pIsAchieved
 			|| Mission.Goal<MissionGoal_Points>()._pIsAchieved || Mission.Goal<MissionGoal_Time>()._pIsAchieved);
-		Assert.True(Mission.Until(() => FrontEnd.Location == "GameOver", 10.0f));
+		Assert.True(Mission.Until(() => FrontEnd.Location == "PreResult", 10.0f));
+		StandInPlayer.Wait(0.5f);
+		Commands.Click("Screen_GameChangerPopUp.OnNoThanks", null);
+		Assert.Equal("GameOver", FrontEnd.Location);
 		Assert.Equal(LocalisationFacade.Instance.GetString("Results.SubtitleOutOfTime"), Screen_GameOver._pInstance._subTitle.text);
 	}
 
@@ -130,12 +133,12 @@ public class MissionTests
 	[Fact]
 	public void BoostGoalIsMetWhenMowingWithoutABreakFillsThePowerPlayBar()
 	{
-		Mission.Play(7, true);
+		Mission.Play(7);
 		MissionGoal_Boost powerPlay = Mission.Goal<MissionGoal_Boost>();
 		Mission.Steer(false, false, 10.0f);
 		Assert.False(powerPlay._pIsAchieved);
 
-		Mission.Play(7, true);
+		Mission.Play(7);
 		powerPlay = Mission.Goal<MissionGoal_Boost>();
 		Mission.MowRows();
 		Assert.True(powerPlay._pIsAchieved);
