@@ -38,6 +38,7 @@ public static partial class Scenes
 		Place<GameServicesFacade_OURMOW>(managers);
 		Place<StreetProgressManager>(managers);
 		Place<playerProgressionFacade>(managers);
+		Place<TutorialManager>(managers);
 	}
 
 	static void WireProgressionScreens(GameObject uiRoot)

@@ -199,15 +199,12 @@ namespace GameDefines
 			}
 		}
 
-		public static string _pBriefGameName
-		{
-			get { return _pCurrentMission != null ? _pCurrentMission._pMissionName : string.Empty; }
-		}
+		/// <summary>
+		/// The name and brief of the mission being played, set by its session.
+		/// </summary>
+		public static string _pBriefGameName { get; set; }
 
-		public static string _pBriefGoalDest
-		{
-			get { return _pCurrentMission != null ? _pCurrentMission._pMissionBrief : string.Empty; }
-		}
+		public static string _pBriefGoalDest { get; set; }
 
 		public static int _pNumElementsInProgressionOrder { get { return _progressionOrder.Count; } }
 
