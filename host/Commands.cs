@@ -7,7 +7,8 @@ using UnityEngine;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// The start's commands: frames N, wait S, click Type.Method [arg], look, focus false|true, quit.
+/// The start's commands: frames N, wait S, click Type.Method [arg], pick List item, look, focus false|true,
+/// quit.
 /// </summary>
 public static class Commands
 {
@@ -39,6 +40,9 @@ public static class Commands
 				break;
 			case "click":
 				Console.Out.WriteLine(Click(words[1], words.Length > 2 ? words[2] : null));
+				break;
+			case "pick":
+				Console.Out.WriteLine(Pick(words[1], words.Length > 2 ? words[2] : ""));
 				break;
 			case "look":
 				Console.Out.Write(Look());
@@ -75,9 +79,27 @@ public static class Commands
 		Object[] instances = Object.FindObjectsOfType(type);
 		if (instances.Length == 0)
 			return "click: no active " + type.Name;
-		object[] args = argCount == 0 ? new object[0] : new object[] { Convert.ChangeType(arg, method.GetParameters()[0].ParameterType, CultureInfo.InvariantCulture) };
+		Type argType = argCount == 0 ? null : method.GetParameters()[0].ParameterType;
+		object[] args = argCount == 0 ? new object[0] : new object[] { argType.IsEnum ? Enum.Parse(argType, arg) : Convert.ChangeType(arg, argType, CultureInfo.InvariantCulture) };
 		method.Invoke(instances[0], args);
 		return "clicked " + target + (arg != null ? " " + arg : "");
+	}
+
+	/// <summary>
+	/// Picks an item of a shown drop-down list, found by its object's name, as the player does: the
+	/// list takes the item as its value and calls its change handlers.
+	/// </summary>
+	public static string Pick(string listName, string item)
+	{
+		foreach (UIPopupList list in Object.FindObjectsOfType<UIPopupList>())
+		{
+			if (list.name != listName)
+				continue;
+			list.value = item;
+			EventDelegate.Execute(list.onChange);
+			return "picked " + item + " in " + listName;
+		}
+		return "pick: no shown drop-down list " + listName;
 	}
 
 	static Type[] FindParameterTypes(Type type, string methodName)
@@ -105,6 +127,8 @@ public static class Commands
 			foreach (UILabel label in screen.GetComponentsInChildren<UILabel>())
 				if (label.enabled && !string.IsNullOrEmpty(label.text))
 					sb.AppendLine("    " + label.name + ": " + label.text.Replace("\n", " / "));
+			foreach (UIPopupList list in screen.GetComponentsInChildren<UIPopupList>())
+				sb.AppendLine("    " + list.name + ": " + list.value);
 		}
 		return sb.ToString();
 	}

@@ -65,6 +65,7 @@ public static partial class Scenes
 		WireProgressionScreens(uiRoot);
 		WireHud(uiRoot.GetComponentInChildren<Screen_HUD>());
 		WireGameOver(uiRoot.GetComponentInChildren<Screen_GameOver>());
+		WireDevMenusAndUiParts(uiRoot);
 
 		Place<FlowFacade>(managers);
 	}
@@ -236,6 +237,8 @@ public static partial class Scenes
 		missions._sceneName = GARDEN;
 		missions.gameObject.AddComponent<MissionIntroManager>();
 		missions.gameObject.AddComponent<ConfigFiles>()._defaultConfigName = "Zone0";
+
+		PlaceGardenParts(root.transform);
 	}
 
 	/// <summary>

@@ -143,14 +143,18 @@ public class ManagerBoost : MonoBehaviour
 
 	#region Upgrades
 
+	/// <summary>
+	/// An empty boost slot (NUM_BOOST_TYPES) has no level: it reads 0 and takes none.
+	/// </summary>
 	public int GetBoostUpgradeLevel(EBoostType bt)
 	{
-		return _upgradeLevels[(int)bt];
+		return bt < EBoostType.NUM_BOOST_TYPES ? _upgradeLevels[(int)bt] : 0;
 	}
 
 	public void SetBoostUpgradeLevel(EBoostType bt, int level)
 	{
-		_upgradeLevels[(int)bt] = Mathf.Clamp(level, 1, MAX_UPGRADE_LEVEL);
+		if (bt < EBoostType.NUM_BOOST_TYPES)
+			_upgradeLevels[(int)bt] = Mathf.Clamp(level, 1, MAX_UPGRADE_LEVEL);
 	}
 
 	public void IncrementBoostUpgradeLevel(EBoostType bt)

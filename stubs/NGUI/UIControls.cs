@@ -20,6 +20,7 @@ public class UIPopupList : MonoBehaviour
 {
 	public List<string> items = new List<string>();
 	public string value = "";
+	public List<EventDelegate> onChange = new List<EventDelegate>();
 }
 
 public class UIPanel : MonoBehaviour
