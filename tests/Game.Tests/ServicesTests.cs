@@ -51,6 +51,9 @@ public class ServicesTests
 		});
 		StandInPlayer.Frames(10);
 
-		Assert.Equal(new[] { "0 : [{\"score\":120}]", "2 : [{\"score\":300}]" }, loaded.ConvertAll(s => s.ToString()));
+		// The game itself may upload the player's missions when logging in; the ones saved here come back.
+		List<string> found = loaded.ConvertAll(s => s.ToString());
+		Assert.Contains("0 : [{\"score\":120}]", found);
+		Assert.Contains("2 : [{\"score\":300}]", found);
 	}
 }
