@@ -65,6 +65,7 @@ public static partial class Scenes
 		WireProgressionScreens(uiRoot);
 		WireHud(uiRoot.GetComponentInChildren<Screen_HUD>());
 		WireGameOver(uiRoot.GetComponentInChildren<Screen_GameOver>());
+		WireTutorial(uiRoot);
 
 		Place<FlowFacade>(managers);
 	}
@@ -228,7 +229,7 @@ public static partial class Scenes
 		};
 		// The missions' boost pick-up groups: this garden has none.
 		List<ExposedObjects.ObjectGroup> groups = new List<ExposedObjects.ObjectGroup>(exposed._groups);
-		for (int i = 0; i < 10; i++)
+		for (int i = 0; i < 11; i++)
 			groups.Add(Group("Mission" + i + "BoostPickups"));
 		exposed._groups = groups.ToArray();
 
