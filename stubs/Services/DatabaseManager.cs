@@ -54,6 +54,16 @@ public class DatabaseManager : MonoBehaviour
 
 	public static DatabaseManager Instance { get; private set; }
 
+	/// <summary>
+	/// For tests only: a fresh start of the program, with no one listening for the login events (the
+	/// managers of a run before have gone).
+	/// </summary>
+	public static void StandInReset()
+	{
+		_pOnLoginStatusChanged = null;
+		_pOnFailedLoggedInRequest = null;
+	}
+
 	string _userId = null;
 	bool _isReady = false;
 	bool _isLoginPending = false;

@@ -11,6 +11,7 @@ public static class FrontEnd
 	{
 		StandInPlayer.Reset();
 		Unibiller.StandInReset();
+		DatabaseManager.StandInReset();
 		string save = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
 		Environment.SetEnvironmentVariable("GAME_SAVE_DIR", save);
 		Scenes.RegisterAll();
@@ -30,6 +31,7 @@ public static class FrontEnd
 			File.Copy(file, Path.Combine(save, Path.GetFileName(file)));
 		StandInPlayer.Reset();
 		Unibiller.StandInReset();
+		DatabaseManager.StandInReset();
 		Environment.SetEnvironmentVariable("GAME_SAVE_DIR", save);
 		Scenes.RegisterAll();
 		StandInPlayer.LoadScene(Scenes.FRONT_END);
