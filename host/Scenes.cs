@@ -66,6 +66,7 @@ public static partial class Scenes
 		WireHud(uiRoot.GetComponentInChildren<Screen_HUD>());
 		WireGameOver(uiRoot.GetComponentInChildren<Screen_GameOver>());
 		WireDevMenusAndUiParts(uiRoot);
+		WireTutorial(uiRoot);
 
 		Place<FlowFacade>(managers);
 	}
@@ -229,7 +230,7 @@ public static partial class Scenes
 		};
 		// The missions' boost pick-up groups: this garden has none.
 		List<ExposedObjects.ObjectGroup> groups = new List<ExposedObjects.ObjectGroup>(exposed._groups);
-		for (int i = 0; i < 10; i++)
+		for (int i = 0; i < 11; i++)
 			groups.Add(Group("Mission" + i + "BoostPickups"));
 		exposed._groups = groups.ToArray();
 
