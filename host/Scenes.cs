@@ -65,6 +65,7 @@ public static partial class Scenes
 		WireProgressionScreens(uiRoot);
 		WireHud(uiRoot.GetComponentInChildren<Screen_HUD>());
 		WireGameOver(uiRoot.GetComponentInChildren<Screen_GameOver>());
+		WireSocial(managers, uiRoot);
 
 		Place<FlowFacade>(managers);
 	}

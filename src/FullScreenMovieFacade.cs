@@ -204,8 +204,9 @@ public class FullScreenMovieFacade : InitialisationObject, ConfigData.ITarget, I
         }
 
         // Playback is deferred until no screen is tweening, then by a further
-        // PLAY_MOVIE_FRAME_DELAY frames. A later location change before that point replaces the
-        // pending action, so only the latest movie plays.
+        // PLAY_MOVIE_FRAME_DELAY frames. A later location change before that point replaces or
+        // drops the pending action, so only the latest location's movie plays.
+        _onScreensStoppedTweening = null;
         if (flowData._movieName != null && flowData._movieName.Length > 0) {
             _onScreensStoppedTweening = () =>
             {

@@ -101,6 +101,9 @@ public class Screen_Credits : ScreenBase
         //Check if the network is online
         if (!ExternalMessageHandler.Instance._pIsOnline)
         {
+            _noNet = true;
+            Screen_NoInternet.Instance.setConnectionCallBack(onConnected, gameObject, false);
+            Facades<ScreenFacade>.Instance.ManualShowScreen(Screen_NoInternet.Instance);
         }
     }
 

@@ -378,6 +378,9 @@ public class Screen_LeaderBoard : ProjectScreenBase
 		{
 			Facades<FacebookFacade>.Instance.GetProfilePic(fbid, "square", (texture) =>
 			{
+				// A failed download gives no texture, and the slot keeps its picture.
+				if (texture == null)
+					return;
 				// The full texture is shown: 0,0,width,height produces a uvRect of (0,0,1,1).
 				SetFacebookProfilePic(uiTexs, texture, 0, 0, texture.width, texture.height);
 			}, (deltaTime) => {

@@ -62,8 +62,7 @@ public class Screen_NoInternet : ScreenBase
 	}
 	
 	/// <summary>
-	/// Once the net is found, this restores the screen and runs the callback every frame, since
-	/// _hasNet is never cleared here.
+	/// Once the net is found, this restores the screen, runs the callback once and exits.
 	/// </summary>
 	protected override void Update()
 	{
@@ -81,6 +80,8 @@ public class Screen_NoInternet : ScreenBase
 			{
 				_onConnectionCallBack();
 			}
+			_hasNet = false;
+			Facades<ScreenFacade>.Instance.ManualExitScreen(this);
 		}
 		else
 		{
@@ -160,7 +161,7 @@ public class Screen_NoInternet : ScreenBase
 			return;
 		}
 
-		Uri url = ConstructURL(string.Empty, string.Empty);
+		Uri url = new Uri(_internetTestUrl);
 		WebRequest.Get(url, _headers, onResponse, onError);
 		_isRequesting = true;
 	}

@@ -3058,6 +3058,7 @@ public class playerProgressionFacade : InitialisationObject, IPlayerLevelSource
 	/// </summary>
 	private void OnLoginExistingUser (DatabaseManager.LoginResponseData loginResponseData)
 	{
+		_pMoolahRewardedForLogin = 0;
 		LoadPlayerData (loginResponseData._name, 
                         loginResponseData._facebookID, 
                         loginResponseData._level.Value, 

@@ -32,7 +32,8 @@ public static class WebRequest
 
 	/// <summary>
 	/// Sends a GET with the given headers. onResponse gets the status and text of any answer,
-	/// whatever its status; onError gets the exception when the request fails.
+	/// whatever its status; onError gets the exception when the request fails, a failed host lookup
+	/// worded "No such host is known" on every platform, as the game's callers read it.
 	/// </summary>
 	public static void Get(Uri uri, Hashtable headers, Action<HTTP.Response> onResponse, Action<Exception> onError)
 	{
@@ -63,7 +64,10 @@ public static class WebRequest
 			}
 			catch (Exception e)
 			{
-				_completed.Enqueue(() => { if (onError != null) { onError(e); } });
+				HttpRequestException http = e as HttpRequestException;
+				Exception error = http != null && http.HttpRequestError == HttpRequestError.NameResolutionError
+					? new Exception("No such host is known (" + uri.Host + ")", e) : e;
+				_completed.Enqueue(() => { if (onError != null) { onError(error); } });
 			}
 			finally
 			{

@@ -70,11 +70,16 @@ public class DatabaseManager : MonoBehaviour
 		DontDestroyOnLoad(gameObject);
 	}
 
+	/// <summary>
+	/// The listeners go with the client, so a new start (a test's) hears only its own objects.
+	/// </summary>
 	void OnDestroy()
 	{
 		if (Instance == this)
 		{
 			Instance = null;
+			_pOnLoginStatusChanged = null;
+			_pOnFailedLoggedInRequest = null;
 		}
 	}
 
