@@ -241,4 +241,26 @@ public class SocialTests
 		Assert.Equal("Credits", FrontEnd.Location);
 		Assert.Equal(0, StandInPlayer.ExceptionCount);
 	}
+
+	/// <summary>
+	/// The server's store is held by another process while the player's save goes online.
+	/// </summary>
+	[Fact]
+	public void AFailedServerRequestLogsThePlayerOutWithTheErrorPopUp()
+	{
+		StartAtTitle();
+		LogInAs(null, null);
+		using (new FileStream(Path.Combine(Application.persistentDataPath, "server.json"), FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+		{
+			playerProgressionFacade.Instance.SavePlayerData();
+			StandInPlayer.Frames(3);
+		}
+		StandInPlayer.Wait(0.5f);
+
+		Assert.False(DatabaseManager.Instance._pIsLoggedIn);
+		Assert.Contains("_bodyLabel: " + LocalisationFacade.Instance.GetString("NoInternet.DatabaseFail"), Commands.Look());
+		Commands.Click("Screen_NoInternetPopUp.OnOkPressed", null);
+		StandInPlayer.Wait(0.5f);
+		Assert.False(FrontEnd.IsShowing("Screen_NoInternetPopUp"));
+	}
 }
