@@ -67,6 +67,7 @@ public static partial class Scenes
 		WireGameOver(uiRoot.GetComponentInChildren<Screen_GameOver>());
 		WireDevMenusAndUiParts(uiRoot);
 		WireTutorial(uiRoot);
+		WireSocial(managers, uiRoot);
 
 		Place<FlowFacade>(managers);
 	}

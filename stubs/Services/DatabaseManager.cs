@@ -54,16 +54,6 @@ public class DatabaseManager : MonoBehaviour
 
 	public static DatabaseManager Instance { get; private set; }
 
-	/// <summary>
-	/// For tests only: a fresh start of the program, with no one listening for the login events (the
-	/// managers of a run before have gone).
-	/// </summary>
-	public static void StandInReset()
-	{
-		_pOnLoginStatusChanged = null;
-		_pOnFailedLoggedInRequest = null;
-	}
-
 	string _userId = null;
 	bool _isReady = false;
 	bool _isLoginPending = false;
@@ -80,11 +70,16 @@ public class DatabaseManager : MonoBehaviour
 		DontDestroyOnLoad(gameObject);
 	}
 
+	/// <summary>
+	/// The listeners go with the client, so a new start (a test's) hears only its own objects.
+	/// </summary>
 	void OnDestroy()
 	{
 		if (Instance == this)
 		{
 			Instance = null;
+			_pOnLoginStatusChanged = null;
+			_pOnFailedLoggedInRequest = null;
 		}
 	}
 
