@@ -29,7 +29,7 @@ public class GameServicesFacade_OURMOW : GameServicesFacade
 		{
 			playerProgressionFacade.MissionStats missionStats = playerProgressionFacade.Instance.getMissionStats( i );
 			
-			if( !missionStats._unlocked )
+			if( i > 0 && !missionStats._unlocked )
 				return;
 
             // The high score is floored to an int before it is reported.

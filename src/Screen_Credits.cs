@@ -90,6 +90,8 @@ public class Screen_Credits : ScreenBase
         // Index 0 must exist: an empty _logosToDisplay throws here.
         _logoIndex = 0;
         _fadeTimer = _fadeInTime;
+        _currentState = CreditsState.FADING_IN;
+        _noNet = false;
 
         //Show all of the screen elements
         for (int i = 0; i < _logosToDisplay[_logoIndex]._logos.Length; i++)

@@ -262,16 +262,14 @@ public class Screen_HUDGoalTimerNav : MonoBehaviour {
 			if (targetPos.x < center.x) {
 				targetPos.x = max.x;
 			}
-			
-			if (targetPos.x > center.x) {
+			else if (targetPos.x > center.x) {
 				targetPos.x = min.x;
 			}
 			
 			if (targetPos.y < center.y) {
 				targetPos.y = max.y;
 			}
-			
-			if (targetPos.y > center.y) {
+			else if (targetPos.y > center.y) {
 				targetPos.y = min.y;
 			}
 

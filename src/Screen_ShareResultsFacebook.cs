@@ -129,7 +129,7 @@ public class Screen_ShareResultsFacebook : ProjectScreenBase
 				// Use the goal earned except if a trophy or highscore was earned
 				mSession.ForEachGoal(g => 
 					{
-						if (!g._pIsAchieved)
+						if (!g._pIsAchieved || !string.IsNullOrEmpty(messageText))
 						{
 							return;
 						}

@@ -199,6 +199,61 @@ public class SocialTests
 	}
 
 	/// <summary>
+	/// The mission (mow, time, collect, points) is won with the cowbells collected and the points
+	/// short, below the lawn's saved best: the share gives the first achieved goal's text.
+	/// </summary>
+	[Fact]
+	public void AWonMissionWithoutANewBestSharesItsFirstAchievedGoal()
+	{
+		Mission.Play(1);
+		playerProgressionFacade.Instance.getMissionStats(1)._highScore = 100000;
+		Mission.MowRows();
+		Assert.True(Mission.Until(() => FrontEnd.Location == "PreResult", 10.0f));
+		Commands.Click("Screen_GameChangerPopUp.OnNoThanks", null);
+		Assert.True(Mission.Goal<MissionGoal_Collect>()._pIsAchieved && !Mission.Goal<MissionGoal_Points>()._pIsAchieved);
+		Commands.Click("Screen_GameOver.OnLoginWithFacebookPressed", null);
+		StandInPlayer.Wait(20.0f);
+		Commands.Click("Screen_GameOver.OnContinuePressed", null);
+		StandInPlayer.Wait(0.5f);
+
+		string log = Logged(() => Commands.Click("Screen_ShareResultsFacebook.OnSharePressed", null));
+		Assert.Contains("Share dialog posted", log);
+		Assert.Contains(LocalisationFacade.Instance.GetString("Share.Message.MowGoal"), log);
+	}
+
+	/// <summary>
+	/// A best score of the first lawn, saved in an earlier run, is reported when the next run signs
+	/// in to the platform's game services.
+	/// </summary>
+	[Fact]
+	public void SigningInReportsTheSavedBestScoresFromTheFirstLawn()
+	{
+		Mission.Play(0);
+		Mission.MowRows();
+		Assert.True(Mission.Until(() => FrontEnd.Location == "PreResult", 10.0f));
+		Commands.Click("Screen_GameChangerPopUp.OnNoThanks", null);
+		StandInPlayer.Wait(20.0f);
+		int score = (int)playerProgressionFacade.Instance.getMissionStats(0)._highScore;
+
+		FrontEnd.Restart();
+		string log = Logged(() => StandInPlayer.Wait(5.0f));
+		Assert.Contains("[GameServicesFacade] Score " + score + " reported to level_1", log);
+	}
+
+	[Fact]
+	public void TheCreditsReturnToTheOptionsOnEveryVisit()
+	{
+		StartAtTitle();
+		Commands.Click("Screen_Title.OnConfigPressed", null);
+		for (int visit = 0; visit < 2; visit++)
+		{
+			Commands.Click("Screen_Options.Navigate", "Credits");
+			StandInPlayer.Wait(10.0f);
+			Assert.Equal("Options", FrontEnd.Location);
+		}
+	}
+
+	/// <summary>
 	/// Offline, the credits wait on the connection check; retrying asks the test address, here a
 	/// server on this machine or a host that does not exist.
 	/// </summary>
