@@ -7,8 +7,8 @@ using UnityEngine;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// The start's commands: frames N, wait S, click Type.Method [arg], pick List item, look, focus false|true,
-/// quit.
+/// The start's commands: frames N, wait S, click Type.Method [arg], pick List item, look, key Name,
+/// focus false|true, quit.
 /// </summary>
 public static class Commands
 {
@@ -46,6 +46,10 @@ public static class Commands
 				break;
 			case "look":
 				Console.Out.Write(Look());
+				break;
+			case "key":
+				Input.StandInPressKey((KeyCode)Enum.Parse(typeof(KeyCode), words[1]));
+				StandInPlayer.Step();
 				break;
 			case "focus":
 				StandInPlayer.Broadcast("OnApplicationFocus", bool.Parse(words[1]));

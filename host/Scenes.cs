@@ -38,6 +38,7 @@ public static partial class Scenes
 		facebook._defaultConfig = Resources.Load<TextAsset>("FacebookConfig");
 		facebook._initOnStart = true;
 		Place<ScreenFacade>(managers);
+		Place<BackButtonHandler>(managers);
 		Place<FlowSceneLoader>(managers);
 		PlaceProgressionManagers(managers);
 		// Missions: the score keeper lives beside the front end's managers.

@@ -110,8 +110,9 @@ public class MissionSession
 		{
 			Extend();
 		}
+		bool isPauseChange = _state == STATE_PAUSED || state == STATE_PAUSED;
 		_state = state;
-		ApplyState();
+		ApplyState(isPauseChange);
 		if (state == STATE_PLAYING && !_hasStarted)
 		{
 			_hasStarted = true;
@@ -138,13 +139,17 @@ public class MissionSession
 		}
 	}
 
-	private void ApplyState()
+	/// <summary>
+	/// The mower drives itself, as its mission says, from the start of play to its end; a pause and
+	/// its resume leave that as it is.
+	/// </summary>
+	private void ApplyState(bool isPauseChange = false)
 	{
 		bool isPlaying = _pIsPlaying;
 		Time.timeScale = (_state == STATE_PAUSED) ? 0.0f : 1.0f;
 
 		MowerFacade mower = Facades<MowerFacade>.Instance;
-		if (mower != null)
+		if (mower != null && !isPauseChange)
 		{
 			mower._pIsMowerAutoDriveEnabled = isPlaying && _missionDef._pIsAutoDrive;
 		}

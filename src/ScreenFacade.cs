@@ -50,6 +50,14 @@ public class ScreenFacade : MonoBehaviour
 		}
 	}
 
+	/// <summary>
+	/// The screens that the flow's location shows.
+	/// </summary>
+	public ScreenBase[] _pFlowScreens
+	{
+		get { return _flowScreens.ToArray(); }
+	}
+
 	void Awake()
 	{
 		Facades<ScreenFacade>.Register(this);

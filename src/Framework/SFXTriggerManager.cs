@@ -38,6 +38,10 @@ public class SFXTriggerManager : MonoBehaviour
 
 	public void Fire(string triggerName)
 	{
+		if (GameDefines.GlobalDefines.IS_MUTE)
+		{
+			return;
+		}
 		_source.clip = SoundManager.Load(triggerName);
 		_source.Play();
 	}

@@ -23,8 +23,15 @@ public static class SoundManager
 			_musicSource = _host.AddComponent<AudioSource>();
 			_musicSource.loop = true;
 			_musicSource.playOnAwake = false;
+			_musicSource.mute = GameDefines.GlobalDefines.IS_MUTE;
 		}
 		return _host;
+	}
+
+	public static void SetMuteMusic(bool mute)
+	{
+		EnsureHost();
+		_musicSource.mute = mute;
 	}
 
 	public static void SetPitchMusic(float pitch)
@@ -49,10 +56,15 @@ public static class SoundManager
 	}
 
 	/// <summary>
-	/// Plays the named effect on a source of its own, which is given back to stop it with.
+	/// Plays the named effect on a source of its own, which is given back to stop it with; none while
+	/// the sound is muted.
 	/// </summary>
 	public static AudioSource PlaySFX(string name, bool loop)
 	{
+		if (GameDefines.GlobalDefines.IS_MUTE)
+		{
+			return null;
+		}
 		AudioSource source = EnsureHost().AddComponent<AudioSource>();
 		source.playOnAwake = false;
 		source.clip = Load(name);

@@ -119,7 +119,20 @@ namespace GameDefines
 
 		public static bool SHOW_LEVEL_SELECT_AD { get; set; }
 		public static bool SHOW_TITLE_SCREEN_AD { get; set; }
-		public static bool IS_MUTE { get; set; }
+		private static bool _isMute;
+
+		/// <summary>
+		/// The player's sound switch: while it is set no effect starts and the music is muted.
+		/// </summary>
+		public static bool IS_MUTE
+		{
+			get { return _isMute; }
+			set
+			{
+				_isMute = value;
+				SoundManager.SetMuteMusic(value);
+			}
+		}
 		public static bool _levelUnlocked;
 
 		private static System.Collections.Generic.List<ZoneData> _zones = new System.Collections.Generic.List<ZoneData>();

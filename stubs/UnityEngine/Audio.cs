@@ -15,6 +15,7 @@ namespace UnityEngine
 		public float panLevel = 1.0f;
 		public bool playOnAwake = true;
 		public bool loop;
+		public bool mute;
 		public float volume = 1.0f;
 		public float pitch = 1.0f;
 

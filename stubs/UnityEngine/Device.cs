@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine: the device (Screen, Input, Handheld). The screen has a fixed size,
-// input has no axes or buttons pressed (the host calls button handlers), and a full-screen movie
-// returns at once.
+// input has no axes or buttons pressed (the host calls button handlers) and only the keys that the host
+// presses, and a full-screen movie returns at once.
 namespace UnityEngine
 {
 	public static class Screen
@@ -15,6 +15,26 @@ namespace UnityEngine
 		public static float GetAxisRaw(string axisName) { return 0.0f; }
 		public static bool GetButton(string buttonName) { return false; }
 		public static bool GetButtonDown(string buttonName) { return false; }
+
+		static KeyCode _keyDown;
+		static int _keyDownFrame = -1;
+
+		public static bool GetKeyDown(KeyCode key) { return key == _keyDown && Time.frameCount == _keyDownFrame; }
+
+		/// <summary>
+		/// The stand-in's host API: the key goes down in the next frame.
+		/// </summary>
+		public static void StandInPressKey(KeyCode key)
+		{
+			_keyDown = key;
+			_keyDownFrame = Time.frameCount + 1;
+		}
+	}
+
+	public enum KeyCode
+	{
+		None,
+		Escape
 	}
 
 	public enum FullScreenMovieControlMode

@@ -504,6 +504,7 @@ namespace UnityEngine
 			_exceptionCount = 0;
 			CurrentScene = null;
 			Time.Reset();
+			Input.StandInPressKey(KeyCode.None);
 			Random.InitState(Random.SEED);
 		}
 

@@ -58,25 +58,42 @@ public class DevMenuTests
 		return Array.Find(Screen_DevDebugOptions.Instance._boolBars, b => b._barType == id);
 	}
 
+	static void BackToPlay()
+	{
+		Commands.Click("Screen_DevDebugOptions.OnBackPressed", null);
+		Commands.Click("Screen_DevDebug.OnBackPressed", null);
+		Commands.Click("Screen_DevPauseMenu.OnBackPressed", null);
+		Assert.Equal("Playing", FrontEnd.Location);
+	}
+
+	/// <summary>
+	/// A row flipped in the pause holds when play resumes: with the grass updates off the mower
+	/// drives on and cuts nothing; with its auto-drive off it comes to a stop.
+	/// </summary>
 	[Fact]
-	public void TheDebugOptionsRowsFlipTheGardensTheMowersAndTheGrassSwitches()
+	public void TheDebugOptionsRowsStopTheGrassBeingCutThenTheMowerDrivingItself()
 	{
 		OpenDebugMenu("OnDebugOptionsPressed");
-		Assert.Equal("DevDebugOptions", FrontEnd.Location);
-		Assert.True(Bar(DebugGameButton.Id.STATIC_COLLISION)._currentValue);
+		Bar(DebugGameButton.Id.GRASS_UPDATE).OnPress();
+		BackToPlay();
+		Vector3 start = Mission.Mower._pMowerPosition;
+		StandInPlayer.Wait(2.0f);
+		float driven = (Mission.Mower._pMowerPosition - start).magnitude;
+		float grass = Mission.Session._pGrassCollected;
 
-		Bar(DebugGameButton.Id.STATIC_COLLISION).OnPress();
+		Commands.Click("Screen_HUD.OnMenuPressed", null);
+		Commands.Click("Screen_DevPauseMenu.OnDebugMenuPressed", null);
+		Commands.Click("Screen_DevDebug.OnDebugOptionsPressed", null);
+		Bar(DebugGameButton.Id.GRASS_UPDATE).OnPress();
 		Bar(DebugGameButton.Id.AUTO_DRIVE).OnPress();
-		Bar(DebugGameButton.Id.GRASS_UPDATE).OnPress();
-		Assert.False(GardenInfo.Instance.IsStaticCollisionEnabled);
-		Assert.True(Mission.Mower._pIsMowerAutoDriveEnabled);
-		Assert.False(GrassManager.DoUpdates);
-		Bar(DebugGameButton.Id.GRASS_UPDATE).OnPress();
-		Assert.True(GrassManager.DoUpdates && Bar(DebugGameButton.Id.GRASS_UPDATE)._currentValue);
-		Assert.False(Bar(DebugGameButton.Id.STATIC_COLLISION)._currentValue);
+		BackToPlay();
+		StandInPlayer.Wait(3.0f);
+		start = Mission.Mower._pMowerPosition;
+		StandInPlayer.Wait(1.0f);
 
-		Commands.Click("Screen_DevDebugOptions.OnBackPressed", null);
-		Assert.Equal("DevDebug", FrontEnd.Location);
+		Assert.True(driven > 1.0f);
+		Assert.Equal(0.0f, grass);
+		Assert.Equal(0.0f, (Mission.Mower._pMowerPosition - start).magnitude, 2);
 	}
 
 	[Fact]

@@ -1,3 +1,4 @@
+using System;
 using UnityEngine;
 using Xunit;
 
@@ -32,8 +33,31 @@ public class MissionTests
 
 		Commands.Click("Screen_GameOver.OnContinuePressed", null);
 		Assert.Equal("Map", FrontEnd.Location);
+		// The map counts the goals that the brief shows (not the time goal): the combo of two.
+		StandInPlayer.Wait(1.0f);
+		Assert.Contains("_secGoals: 1/2", Commands.Look());
 		Assert.Null(MissionManager._pInstance._pCurrentSession);
 		Assert.Equal(0, StandInPlayer.ExceptionCount);
+	}
+
+	[Fact]
+	public void ThePauseMenusSoundSwitchKeepsEffectsFromStartingAndMutesTheMusic()
+	{
+		Mission.Play(0);
+		Commands.Click("Screen_HUD.OnMenuPressed", null);
+		AudioSource effects = SFXTriggerManager.Instance.GetComponent<AudioSource>();
+		AudioSource music = GameObject.Find("SoundManager").GetComponent<AudioSource>();
+		effects.Stop();
+		Commands.Click("Screen_PauseMenu.OnAudioPressed", null);
+		Commands.Click("Screen_HUD.continueGame", null);
+		Mission.Session._pTimeRemaining = 5.0f;
+		StandInPlayer.Wait(1.0f);
+		bool isSilent = !effects.isPlaying && music.mute && Array.TrueForAll(GameObject.Find("SoundManager").GetComponents<AudioSource>(), s => s == music);
+
+		Commands.Click("Screen_HUD.OnMenuPressed", null);
+		Commands.Click("Screen_PauseMenu.OnAudioPressed", null);
+		Assert.True(isSilent);
+		Assert.True(effects.isPlaying && !music.mute);
 	}
 
 	[Fact]

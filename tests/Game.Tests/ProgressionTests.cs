@@ -237,7 +237,7 @@ public class ProgressionTests
 	}
 
 	[Fact]
-	public void OptionsToggleTheDoubledTextAndRollTheCreditsBackToThem()
+	public void OptionsToggleTheDoubledTextAndRollTheCreditsBackToThemOnEachVisit()
 	{
 		StartAtTitle();
 		Shown<Screen_Title>().OnConfigPressed();
@@ -249,12 +249,33 @@ public class ProgressionTests
 		options.OnDoubleTextPressed(false);
 		Assert.True(isDoubled);
 
-		options.Navigate("Credits");
-		StandInPlayer.Wait(0.5f);
-		Assert.Equal("Credits", FrontEnd.Location);
-		StandInPlayer.Wait(7.0f);
-		Assert.Equal("Options", FrontEnd.Location);
+		for (int visit = 0; visit < 2; visit++)
+		{
+			options.Navigate("Credits");
+			StandInPlayer.Wait(0.5f);
+			Assert.Equal("Credits", FrontEnd.Location);
+			StandInPlayer.Wait(7.0f);
+			Assert.Equal("Options", FrontEnd.Location);
+		}
 		Assert.Equal(0, StandInPlayer.ExceptionCount);
+	}
+
+	[Fact]
+	public void TheBackKeyDoesWhatTheMainScreensBackButtonDoesExceptWhileTheTutorialHoldsIt()
+	{
+		StartAtTitle();
+		Shown<Screen_Title>().OnConfigPressed();
+		StandInPlayer.Wait(0.5f);
+		Commands.Execute("key Escape");
+		Assert.Equal("Title", FrontEnd.Location);
+
+		Ppf._pTutorialLevel = 1;
+		Ppf.getMissionStats(1)._unlocked = true;
+		Shown<Screen_Title>().OnStartPressed();
+		StandInPlayer.Wait(1.0f);
+		Commands.Execute("key Escape");
+		StandInPlayer.Wait(0.5f);
+		Assert.Equal("Map", FrontEnd.Location);
 	}
 
 	[Fact]

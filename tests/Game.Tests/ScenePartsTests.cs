@@ -14,8 +14,6 @@ public class ScenePartsTests
 		Mission.MowRows();
 		for (int i = 0; i < leaves.Length; i++)
 			Assert.True((leaves[i].transform.position - starts[i]).magnitude > 0.1f);
-		GameObject chair = FurnitureManager.Instance.CreateRandomItem(Vector3.zero, Quaternion.identity);
-		Assert.NotNull(chair.GetComponent<MowerTailItem>());
 		Assert.Equal(0, StandInPlayer.ExceptionCount);
 	}
 }

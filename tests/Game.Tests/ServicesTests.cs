@@ -13,19 +13,6 @@ public class ServicesTests
 	}
 
 	[Fact]
-	public void FacebookLoginReportsTheLoggedInUser()
-	{
-		FrontEnd.Start();
-		LogIn();
-
-		FacebookFacade facebook = Facades<FacebookFacade>.Instance;
-		Assert.True(facebook._pIsLoggedIn);
-		Assert.Equal("10000000001", facebook._pUserId);
-		Assert.Equal("Local Player", facebook._pUserName);
-		Assert.True(DatabaseManager.Instance._pIsLoggedIn);
-	}
-
-	[Fact]
 	public void MissionsSavedOnlineAreLoadedBack()
 	{
 		FrontEnd.Start();

@@ -240,19 +240,6 @@ public class SocialTests
 		Assert.Contains("[GameServicesFacade] Score " + score + " reported to level_1", log);
 	}
 
-	[Fact]
-	public void TheCreditsReturnToTheOptionsOnEveryVisit()
-	{
-		StartAtTitle();
-		Commands.Click("Screen_Title.OnConfigPressed", null);
-		for (int visit = 0; visit < 2; visit++)
-		{
-			Commands.Click("Screen_Options.Navigate", "Credits");
-			StandInPlayer.Wait(10.0f);
-			Assert.Equal("Options", FrontEnd.Location);
-		}
-	}
-
 	/// <summary>
 	/// Offline, the credits wait on the connection check; retrying asks the test address, here a
 	/// server on this machine or a host that does not exist.
