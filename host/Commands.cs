@@ -115,7 +115,8 @@ public static class Commands
 	}
 
 	/// <summary>
-	/// What the player would read: the flow's location and each shown screen with its active labels.
+	/// What the player would read: the flow's location and each shown screen with its active labels
+	/// (not the ones scaled to nothing).
 	/// </summary>
 	public static string Look()
 	{
@@ -129,7 +130,7 @@ public static class Commands
 		{
 			sb.AppendLine("  [" + screen.name + "]");
 			foreach (UILabel label in screen.GetComponentsInChildren<UILabel>())
-				if (label.enabled && !string.IsNullOrEmpty(label.text))
+				if (label.enabled && !string.IsNullOrEmpty(label.text) && label.transform.lossyScale != Vector3.zero)
 					sb.AppendLine("    " + label.name + ": " + label.text.Replace("\n", " / "));
 			foreach (UIPopupList list in screen.GetComponentsInChildren<UIPopupList>())
 				sb.AppendLine("    " + list.name + ": " + list.value);

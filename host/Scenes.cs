@@ -108,7 +108,8 @@ public static partial class Scenes
 	}
 
 	/// <summary>
-	/// The results screen's panels and its four goal rows.
+	/// The results screen's panels and its four goal rows; the score labels inside the pop-ups that
+	/// scale them.
 	/// </summary>
 	static void WireGameOver(Screen_GameOver gameOver)
 	{
@@ -120,7 +121,10 @@ public static partial class Scenes
 			Transform row = new GameObject("Goal" + (i + 1)).transform;
 			row.SetParent(gameOver.transform, false);
 			WireGameFields(gameOver.goalUIInfo[i], row, 0);
+			gameOver.goalUIInfo[i]._scoreLabel.transform.SetParent(gameOver.goalUIInfo[i]._scoreIconDisplay.transform, false);
+			gameOver.goalUIInfo[i]._xpLabel.transform.SetParent(gameOver.goalUIInfo[i]._xpIconDisplay.transform, false);
 		}
+		gameOver._goldenMowerScoreLabel.transform.SetParent(gameOver._goldenMowerScoreIcon.transform, false);
 	}
 
 	/// <summary>

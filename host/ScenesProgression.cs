@@ -110,6 +110,7 @@ public static partial class Scenes
 		MissionButton button = StandInPlayer.Place<MissionButton>("MissionButton", prefabs.transform);
 		button._playWidget = button._playButton.AddComponent<ScreenObjectTransitionWidget>();
 		button._leaderboardWidget = button._leaderboardButton.AddComponent<ScreenObjectTransitionWidget>();
+		button._secGoals.transform.SetParent(button._goalPanel.transform, false);
 		map._missonButton = button;
 
 		map._missionNodes = new UIWidget[MAP_NODES];
@@ -152,6 +153,7 @@ public static partial class Scenes
 		brief._changerButtons = Children<UIButton>(brief.transform, "ChangerButton", 3);
 		brief._changerTicks = Array.ConvertAll(Children<UISprite>(brief.transform, "ChangerTick", 3), t => t.gameObject);
 		brief._goalBars = Children<GoalBar>(brief.transform, "GoalBar", 4);
+		brief._hiScoreText.transform.SetParent(brief._hiScorePanel.transform, false);
 	}
 
 	static T Child<T>(Transform parent, string name) where T : Component
