@@ -1,6 +1,6 @@
 // Stand-in for the NGUI library's controls and containers (UIButton, UIToggle, UIPopupList, UIPanel,
 // UIRoot, UIGrid, UIDragObject, UIScrollView, UIProgressBar, UICamera): they keep their state; input
-// comes from the host calling the handlers that NGUI's buttons would call.
+// comes from the host calling the handlers that NGUI's buttons would call (a button's onClick names them).
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -9,6 +9,7 @@ public class UIButton : MonoBehaviour
 	public bool isEnabled = true;
 	public string normalSprite = "";
 	public Color defaultColor = Color.white;
+	public List<EventDelegate> onClick = new List<EventDelegate>();
 }
 
 public class UIToggle : MonoBehaviour

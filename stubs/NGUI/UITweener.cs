@@ -21,6 +21,18 @@ public class EventDelegate
 		_callback = call;
 	}
 
+	/// <summary>
+	/// A delegate to a public method of a script, as a scene's button names its handler.
+	/// </summary>
+	public EventDelegate(MonoBehaviour target, string methodName)
+	{
+		_callback = (Callback)Delegate.CreateDelegate(typeof(Callback), target, methodName);
+	}
+
+	public MonoBehaviour target { get { return _callback != null ? _callback.Target as MonoBehaviour : null; } }
+
+	public string methodName { get { return _callback != null ? _callback.Method.Name : null; } }
+
 	public static EventDelegate Add(List<EventDelegate> list, EventDelegate del, bool oneShot)
 	{
 		del.oneShot = oneShot;
