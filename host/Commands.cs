@@ -62,7 +62,8 @@ public static class Commands
 
 	/// <summary>
 	/// Calls a public handler on the active instance of a component type, as a button's click delegate
-	/// does; the argument, if any, is converted to the handler's parameter type.
+	/// does, unless the buttons wired to it are all hidden or disabled; the argument, if any, is
+	/// converted to the handler's parameter type.
 	/// </summary>
 	public static string Click(string target, string arg)
 	{
@@ -79,6 +80,8 @@ public static class Commands
 		Object[] instances = Object.FindObjectsOfType(type);
 		if (instances.Length == 0)
 			return "click: no active " + type.Name;
+		if (!IsPressable((Component)instances[0], methodName))
+			return "click: " + target + "'s button is hidden or disabled";
 		Type argType = argCount == 0 ? null : method.GetParameters()[0].ParameterType;
 		object[] args = argCount == 0 ? new object[0] : new object[] { argType.IsEnum ? Enum.Parse(argType, arg) : Convert.ChangeType(arg, argType, CultureInfo.InvariantCulture) };
 		method.Invoke(instances[0], args);
@@ -100,6 +103,24 @@ public static class Commands
 			return "picked " + item + " in " + listName;
 		}
 		return "pick: no shown drop-down list " + listName;
+	}
+
+	/// <summary>
+	/// A tap reaches a handler only through a shown and enabled button: false when the scene wires
+	/// buttons to the handler on that instance and none of them is.
+	/// </summary>
+	static bool IsPressable(Component instance, string methodName)
+	{
+		bool isWired = false;
+		foreach (UIButton button in instance.transform.root.GetComponentsInChildren<UIButton>(true))
+			foreach (EventDelegate del in button.onClick)
+				if (del.target == instance && del.methodName == methodName)
+				{
+					if (button.gameObject.activeInHierarchy && button.enabled && button.isEnabled)
+						return true;
+					isWired = true;
+				}
+		return !isWired;
 	}
 
 	static Type[] FindParameterTypes(Type type, string methodName)

@@ -68,6 +68,7 @@ public static partial class Scenes
 		WireDevMenusAndUiParts(uiRoot);
 		WireTutorial(uiRoot);
 		WireSocial(managers, uiRoot);
+		WireButtons(uiRoot);
 
 		Place<FlowFacade>(managers);
 	}

@@ -121,8 +121,8 @@ public static partial class Scenes
 	}
 
 	/// <summary>
-	/// The nine boosts' panels, under the screen's panel, with the buttons and labels that the screen
-	/// finds by name, and the boosts' icons.
+	/// The nine boosts' panels, under the screen's panel, with the buttons (wired to their handlers)
+	/// and labels that the screen finds by name, and the boosts' icons.
 	/// </summary>
 	static void WireBoostSelect(Screen_BoostSelect boosts)
 	{
@@ -133,8 +133,10 @@ public static partial class Scenes
 		{
 			Transform slot = Child<UIWidget>(boosts._panelRef.transform, "Boost" + (i + 1)).transform;
 			Child<UILabel>(slot, "BoostName").text = ((GameDefines.EBoostType)i).ToString();
-			foreach (string button in new[] { "BoostBG", "BoostInfo", "UpgradeButton", "UnlockButton" })
-				Child<UIButton>(slot, button);
+			string[] handlers = { "OnSlot", "OnInfo", "OnUpgrade0", "OnUpgrade0" };
+			string[] buttons = { "BoostBG", "BoostInfo", "UpgradeButton", "UnlockButton" };
+			for (int b = 0; b < buttons.Length; b++)
+				OnClick(Child<UIButton>(slot, buttons[b]).gameObject, boosts, handlers[b] + (i + 1) + "Pressed");
 			foreach (string label in new[] { "UpgradeLabel", "UpgradeCost", "UnlockCost", "LevReq", "BoostLevelText" })
 				Child<UILabel>(slot, label);
 			Child<UISprite>(slot, "padLock");

@@ -125,6 +125,9 @@ public class TutorialTests
 	public void LevelTwoGivesMoolahThenPutsTheSpeedBoostInASlotAndItsLawnsWinRaisesTheLevel()
 	{
 		StartAtTitle(2);
+		// The tutorial has the speed boost's button tapped, which only an unlocked boost takes
+		// (its refund counts the unlock as bought); at player level 2 it is still locked.
+		ManagerBoost._pInstance.UnlockBoost(GameDefines.EBoostType.SPEED, true);
 		Commands.Click("Screen_Title.OnStartPressed", null);
 		StandInPlayer.Wait(1.0f);
 		Assert.Equal(Text("Dialogue.Tutorial3_mapScreen.1"), Said());
