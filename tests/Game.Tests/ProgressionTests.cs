@@ -208,6 +208,21 @@ public class ProgressionTests
 	}
 
 	[Fact]
+	public void DuringAnUnpaidPurchaseTheWaitingScreensHiddenTestButtonCreditsNothing()
+	{
+		StartAtTitle();
+		Screen_ResourceBar.Instance.OnMoreMoolarPressed();
+		StandInPlayer.Wait(0.5f);
+		Screen_InGameShop.Instance.OnBuy05Pressed();
+		StandInPlayer.Step();
+
+		Commands.Click("Screen_WaitingForShop.OnPurchaseSucceededPressed", null);
+		StandInPlayer.Wait(0.5f);
+		Assert.Equal(0, Ppf._pPlayerPremiumCurrency);
+		Assert.False(Ppf._pHasRemovedAds);
+	}
+
+	[Fact]
 	public void PaidPackGivesItsMoolahAndTakesTheAdsAway()
 	{
 		StartAtTitle();
