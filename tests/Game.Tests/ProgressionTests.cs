@@ -371,7 +371,7 @@ public class ProgressionTests
 		Assert.Equal(200.0f, boosts.GetBoostCostUpgradeGameCurrency(EBoostType.SPEED));
 		boosts.SetBoostUpgradeLevel(EBoostType.SPEED, 12);
 		Assert.Equal(10, boosts.GetBoostUpgradeLevel(EBoostType.SPEED));
-		Assert.Equal(3, boosts.GetLevelRequired(EBoostType.SPEED));
+		Assert.Equal(2, boosts.GetLevelRequired(EBoostType.SPEED));
 		Assert.Equal(50.0f, boosts.GetBoostCostUnlockPremiumCurrency(EBoostType.SPEED));
 	}
 

@@ -12,7 +12,7 @@ public class TutorialTests
 
 	/// <summary>
 	/// A fresh start at the title at that tutorial level, with the mission it plays unlocked and,
-	/// past the first lawn, that lawn's XP (player level 2, which unlocks the mowing boost), as the
+	/// past the first lawn, that lawn's XP (player level 2, which unlocks the mowing and speed boosts), as the
 	/// wins before leave it.
 	/// </summary>
 	static void StartAtTitle(int tutorialLevel)
@@ -125,9 +125,6 @@ public class TutorialTests
 	public void LevelTwoGivesMoolahThenPutsTheSpeedBoostInASlotAndItsLawnsWinRaisesTheLevel()
 	{
 		StartAtTitle(2);
-		// The tutorial has the speed boost's button tapped, which only an unlocked boost takes
-		// (its refund counts the unlock as bought); at player level 2 it is still locked.
-		ManagerBoost._pInstance.UnlockBoost(GameDefines.EBoostType.SPEED, true);
 		Commands.Click("Screen_Title.OnStartPressed", null);
 		StandInPlayer.Wait(1.0f);
 		Assert.Equal(Text("Dialogue.Tutorial3_mapScreen.1"), Said());
