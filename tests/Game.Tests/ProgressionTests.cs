@@ -190,36 +190,24 @@ public class ProgressionTests
 	}
 
 	[Fact]
-	public void MoolahPackIsAnsweredUnpaidAndTheShopComesBack()
+	public void MoolahPackIsAnsweredUnpaidTheHiddenTestButtonCreditsNothingAndTheShopComesBack()
 	{
 		StartAtTitle();
 		Screen_ResourceBar.Instance.OnMoreMoolarPressed();
 		StandInPlayer.Wait(0.5f);
 
 		Screen_InGameShop.Instance.OnBuy02Pressed();
+		StandInPlayer.Step();
+		Commands.Click("Screen_WaitingForShop.OnPurchaseSucceededPressed", null);
 		StandInPlayer.Wait(0.5f);
 		Assert.Equal("PurchaseResult", FrontEnd.Location);
 		Assert.Equal("Purchase failed", Shown<Screen_PurchaseSuccessFail>()._bodyLabel.text);
 		Assert.Equal(0, Ppf._pPlayerPremiumCurrency);
+		Assert.False(Ppf._pHasRemovedAds);
 
 		Shown<Screen_PurchaseSuccessFail>().OnOKPressed();
 		StandInPlayer.Wait(0.5f);
 		Assert.Equal("Shop", FrontEnd.Location);
-	}
-
-	[Fact]
-	public void DuringAnUnpaidPurchaseTheWaitingScreensHiddenTestButtonCreditsNothing()
-	{
-		StartAtTitle();
-		Screen_ResourceBar.Instance.OnMoreMoolarPressed();
-		StandInPlayer.Wait(0.5f);
-		Screen_InGameShop.Instance.OnBuy05Pressed();
-		StandInPlayer.Step();
-
-		Commands.Click("Screen_WaitingForShop.OnPurchaseSucceededPressed", null);
-		StandInPlayer.Wait(0.5f);
-		Assert.Equal(0, Ppf._pPlayerPremiumCurrency);
-		Assert.False(Ppf._pHasRemovedAds);
 	}
 
 	[Fact]
