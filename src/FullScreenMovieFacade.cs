@@ -528,9 +528,11 @@ public class FullScreenMovieFacade : InitialisationObject, ConfigData.ITarget, I
 
     private void RestoreAudio()
     {
-        // The flag is never reset here, so after a movie has once muted the sound, each later
-        // RestoreAudio unmutes it.
+        // The flag is reset here, so a later movie unmutes only the sound that it muted itself.
         if (_didMuteAudio == true)
+        {
             GameDefines.GlobalDefines.IS_MUTE = false;
+            _didMuteAudio = false;
+        }
     }
 }

@@ -627,13 +627,14 @@ public class MissionDefinition : ScriptableObject, ConfigData.ITarget
 	}
 
 	/// <summary>
-	/// A time limit of zero still counts as timed. Only a negative limit turns the timer off.
+	/// The timer is on only when the time limit is strictly positive, so a config that omits it is
+	/// untimed.
 	/// </summary>
 	public bool _pIsTimerEnabled
 	{
 		get
 		{
-			return (_timeLimit >= 0);
+			return (_timeLimit > 0);
 		}
 	}
 

@@ -102,7 +102,7 @@ public class MissionGoal_Destroy : MissionGoal
 			{
 				if (_targetItems[i] == null)
 				{
-					return;
+					continue;
 				}
 
 				_targetItems[i].Reset();

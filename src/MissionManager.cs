@@ -616,12 +616,12 @@ public class MissionManager : InitialisationObject, ConfigData.ITarget, ILocatio
 
         float timeLimit = _session._pMissionDef._pTimeLimit;
         float extra = (timeLimit * multiplier);
-        // Example: a 60 s limit with multiplier 1.5 gives extra 90 and delta 30; the limit grows
-        // by 90 while remaining time grows by 30.
+        // Example: a 60 s limit with multiplier 1.5 gives extra 90 and delta 30; the limit and
+        // the remaining time both grow by 30.
         float delta = extra - timeLimit;
 
         // Update the state of the players exposed in the mission brief screen
-        _session._pTimeLimit += extra;
+        _session._pTimeLimit += delta;
         _session._pTimeRemaining += delta;
     }
 

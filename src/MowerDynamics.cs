@@ -539,9 +539,9 @@ public class MowerDynamics : MonoBehaviour, Collider2d.IOwner
 	/// </summary>
 	void FixedUpdate()
 	{
-		// Only in the editor are the slip speeds and ground tolerance copied into the particle
-		// every step, so inspector changes take effect while playing.
-		if (_rp != null && Application.isEditor)
+		// The slip speeds and ground tolerance are copied into the particle every step, so the
+		// configured values, and inspector changes while playing, take effect.
+		if (_rp != null)
 		{
 			_rp._startSlipSpeed = _startSlipSpeed;
 			_rp._stopSlipSpeed = _stopSlipSpeed;

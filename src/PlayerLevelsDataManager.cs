@@ -210,8 +210,8 @@ public class PlayerLevelsDataManager : InitialisationObject, ConfigData.ITarget
         if (_configFiles != null) _configFiles.Initialise();
         ReadConfig();
         RefreshDict();
-        // Set after the first read, so OnEndConfig skips that read. Only later reloads rebuild the
-        // dictionary and notify the mower facade and boost manager.
+        // Set after the first read, so OnEndConfig only converts the scales of that read. Only
+        // later reloads rebuild the dictionary and notify the mower facade and boost manager.
         _isInitialized = true;
     }
 
@@ -222,6 +222,7 @@ public class PlayerLevelsDataManager : InitialisationObject, ConfigData.ITarget
 
     private void OnEndConfig()
     {
+        ConvertMowerAttributeScales();
         if (!_isInitialized) return;
 
         RefreshDict();

@@ -247,9 +247,11 @@ public class Screen_DialogueOverlay : ProjectScreenBase
         }
         if (_onStoryComplete != null)
         {
-            _onStoryComplete();
-            // Cleared after the call so a callback set with setOnComplete fires at most once.
+            // Cleared before the call so a callback set with setOnComplete fires at most once,
+            // and one that the callback sets for a follow-up story is kept.
+            System.Action onStoryComplete = _onStoryComplete;
             _onStoryComplete = null;
+            onStoryComplete();
         }
         if (_navigateOnComplete != null)
         {

@@ -626,6 +626,13 @@ public class Screen_GameOver : ProjectScreenBase, IPlayerLevelSource
 	void OnDestroy()
 	{
 		_instance = null;
+		GameplayEvents._pGameCurrencyAwarded._pCallbacks -= OnCowbellAwarded;
+		GameplayEvents._pPremiumCurrencyAwarded._pCallbacks -= OnCashAwarded;
+		if (_isBoostCallbacksAdded && Screen_BoostSelect.Instance != null && ManagerBoost._pExists)
+		{
+			Screen_BoostSelect.Instance._pOnBoostSlotUnlocked -= OnBoostSlotUnlocked;
+			ManagerBoost._pInstance._pOnBoostUnlocked -= OnBoostUnlocked;
+		}
 	}
 
 	//============== fuel additions =======================
@@ -1538,6 +1545,13 @@ public class Screen_GameOver : ProjectScreenBase, IPlayerLevelSource
 	/// </summary>
 	private void StartStateGoal(int goalIndex, DISPLAY_STATE nextState)
 	{
+		// A level with fewer goals than slots has nothing to show in the slots left over.
+		if (!_sortedData.ContainsKey(goalIndex))
+		{
+			ChangeState(nextState);
+			return;
+		}
+
 		bool isAchieved = _sortedData[goalIndex]._isAchieved;
 
 		// for now start assuming score state
@@ -1976,9 +1990,10 @@ public class Screen_GameOver : ProjectScreenBase, IPlayerLevelSource
 				}
 				break;
 			case DISPLAY_SUBSTATE.SUBSTATE_SCORE:
-				// Without a score icon the screen stays in this state.
+				// Without a score icon there is no tween to wait for.
 				if(_goldenMowerScoreIcon == null)
 				{
+					EndStateGoldenMower(true);
 					return;
 				}
 

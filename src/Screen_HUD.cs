@@ -1744,9 +1744,9 @@ public class Screen_HUD : ScreenBase, Screen_HUDMessage.IMessageProvider
         if (_reverseAudioSource != null)
         {
             // The reverse sound follows the visible half of the blink, so it starts and stops in
-            // step with the flashing.
+            // step with the flashing; with no blink root it plays while the prompt shows.
             bool isReverseSoundRequired = _isShowingReversePrompt
-                && _reversePromptBlinkRoot.alpha > 0;
+                && (_reversePromptBlinkRoot == null || _reversePromptBlinkRoot.alpha > 0);
             if (isReverseSoundRequired && !_reverseAudioSource.isPlaying)
             {
                 Debug.Log("[Screen_HUD] Play reverse sound");

@@ -16,14 +16,15 @@ public class Screen_HUDInfoPanel : MonoBehaviour {
 	private float _fillBarWidth = -1;
 	private float _maxValue = 100;
 	private float _currentValue;
+	private bool _isTweeningOff;
 
 	public bool _pIsEnabled
 	{
-		get { return gameObject.activeSelf; }
+		get { return gameObject.activeSelf && !_isTweeningOff; }
 		set
 		{
-			// Compares against activeSelf, so a panel that is still running its off tween counts
-			// as disabled already.
+			// A panel that is still running its off tween counts as disabled already, so enabling
+			// it again keeps it shown.
 			if (_pIsEnabled == value) {
 				return;
 			}
@@ -52,6 +53,7 @@ public class Screen_HUDInfoPanel : MonoBehaviour {
 
 	private void EnableInfoPanel()
 	{
+		_isTweeningOff = false;
 		gameObject.SetActive(true);
 		if (_tweenGroupOn >= 0)
 		{
@@ -67,6 +69,7 @@ public class Screen_HUDInfoPanel : MonoBehaviour {
 	{
 		if (_tweenGroupOff >= 0)
 		{
+			_isTweeningOff = true;
 			Screen_HUD.TriggerTween(_tweenRoot, _tweenGroupOff, OnTweenOffFinished);
 		}
 		else
@@ -77,6 +80,11 @@ public class Screen_HUDInfoPanel : MonoBehaviour {
 
 	private void OnTweenOffFinished()
 	{
+		if (!_isTweeningOff)
+		{
+			return;
+		}
+		_isTweeningOff = false;
 		gameObject.SetActive(false);
 	}
 

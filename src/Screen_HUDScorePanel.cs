@@ -33,6 +33,11 @@ public class Screen_HUDScorePanel : MonoBehaviour
 		GameplayEvents._pMissionHighScoreAchieved._pCallbacks += OnHiscore;
 	}
 
+	void OnDestroy()
+	{
+		GameplayEvents._pMissionHighScoreAchieved._pCallbacks -= OnHiscore;
+	}
+
 	void FixedUpdate()
 	{
 		UpdateScoreFlash(Time.fixedDeltaTime);

@@ -290,10 +290,17 @@ public class Screen_Map : ProjectScreenBase
 		_instance=this;
 
 		// Any login change allows the prompt to show again.
-		DatabaseManager._pOnLoginStatusChanged += (changeType, loginResponseData) =>
-		{
-  			ResetLoginCTA();
-		};
+		DatabaseManager._pOnLoginStatusChanged += OnLoginStatusChanged;
+	}
+
+	private void OnLoginStatusChanged(DatabaseManager.ELoginStatusChange changeType, DatabaseManager.LoginResponseData loginResponseData)
+	{
+  		ResetLoginCTA();
+	}
+
+	void OnDestroy()
+	{
+		DatabaseManager._pOnLoginStatusChanged -= OnLoginStatusChanged;
 	}
 
 	protected override void OnShowScreen()

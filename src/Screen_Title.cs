@@ -85,7 +85,17 @@ public class Screen_Title : ProjectScreenBase
 		
 		_instance = this;
 		
-		DatabaseManager._pOnLoginStatusChanged += ((changeType, data) => RefreshLoginButtonAppearance());
+		DatabaseManager._pOnLoginStatusChanged += OnLoginStatusChanged;
+	}
+
+	private void OnLoginStatusChanged(DatabaseManager.ELoginStatusChange changeType, DatabaseManager.LoginResponseData data)
+	{
+		RefreshLoginButtonAppearance();
+	}
+
+	void OnDestroy()
+	{
+		DatabaseManager._pOnLoginStatusChanged -= OnLoginStatusChanged;
 	}
 	
 	

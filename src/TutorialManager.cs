@@ -123,7 +123,7 @@ public class TutorialManager : InitialisationObject
 		}
 
 		PersonalLogs.MelnelioLog("TUTORIAL STARTING: " + _tutorialOrder.IndexOf(tutName) + " " + tutName);
-		if(Facades<TrackingFacade>.Instance != null)
+		if(tutName != null && Facades<TrackingFacade>.Instance != null)
 		{
 			Facades<TrackingFacade>.Instance.LogMetric(tutName, "Tutorial " + _tutorialOrder.IndexOf(tutName), true);
 		}
@@ -792,6 +792,8 @@ public class TutorialManager : InitialisationObject
 			PersonalLogs.MelnelioLog("TUTORIAL END: " + _tutorialOrder.IndexOf(_tutName) + " " + _tutName);
 			Facades<TrackingFacade>.Instance.StopTimerMetric("Tutorial " + _tutorialOrder.IndexOf(_tutName) + ": " + _tutName);
 		}
+		// Cleared so a later startTutorial does not stop the same metric again.
+		_tutName = null;
 	
 		// The level is raised before saving so the completed tutorial is stored both locally and
 		// online; it also makes later Update calls stop matching tutorial-3 handlers.

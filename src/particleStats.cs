@@ -12,6 +12,8 @@ public class particleStats : MonoBehaviour {
 	private Camera cam;
 	private Plane[] planes;
 	private Vector3 camPos;
+	private Quaternion camRot;
+	private float camFov;
 	
 	private ParticleSystem[] allParticleSystems;
 	private List<ParticleSystem> inViewParticleSystems;
@@ -42,12 +44,13 @@ public class particleStats : MonoBehaviour {
 	// Update is called once per frame
 	void Update () {
 	
-		// Only the camera position is compared, so rotating the camera without moving it keeps the
-		// old frustum planes.
-		if(camPos != cam.transform.position)
+		// The planes are recalculated when the camera moves, rotates or changes its field of view.
+		if(camPos != cam.transform.position || camRot != cam.transform.rotation || camFov != cam.fieldOfView)
 		{
 			planes = GeometryUtility.CalculateFrustumPlanes(cam);
 			camPos = cam.transform.position;
+			camRot = cam.transform.rotation;
+			camFov = cam.fieldOfView;
 		}
 		
 		tmpCount = 0;

@@ -21,6 +21,30 @@ public class ConfigReadTests
 	}
 
 	[Fact]
+	public void PlayerLevelsScaleTheMowerRelativeToTheBaseLevel()
+	{
+		StandInPlayer.Reset();
+		string file = Path.Combine(Application.dataPath, "TestLevels.json");
+		File.WriteAllText(file, "{\"levels\":[{\"levelId\":0,\"mowerAttributeScale\":80},{\"levelId\":1,\"mowerAttributeScale\":120}]}");
+		try
+		{
+			StandInPlayer.BuildScene(() =>
+			{
+				StandInPlayer.Place<PlayerLevelsDataManager>("Levels").gameObject.AddComponent<ConfigFiles>()._defaultConfigName = "TestLevels";
+				StandInPlayer.Place<InitialisationRunner>("Initialisation");
+			});
+			StandInPlayer.Step();
+
+			Assert.Equal(1.0f, PlayerLevelsDataManager._pInstance.GetLevelData(0)._pMowerAttributeScale, 4);
+			Assert.Equal(1.5f, PlayerLevelsDataManager._pInstance.GetLevelData(1)._pMowerAttributeScale, 4);
+		}
+		finally
+		{
+			File.Delete(file);
+		}
+	}
+
+	[Fact]
 	public void StartReadsEachStreetConfigIntoItsHousesGoals()
 	{
 		StandInPlayer.Reset();

@@ -41,6 +41,23 @@ public class MissionTests
 	}
 
 	[Fact]
+	public void TheResultsTallyEndsWithItsButtonsWhenGoalsLeaveSlotsEmptyAndTheTrophyHasNoScoreIcon()
+	{
+		Mission.Play(0);
+		// Three goals for the four slots, all met (the trophy), on a screen without its score icon.
+		ConfigData.ReadConfig(Mission.Goal<MissionGoal_Points>(), LitJson.JsonMapper.ToObject("{\"showResult\":false}"));
+		Screen_GameOver._pInstance._goldenMowerScoreIcon = null;
+		Mission.MowRows();
+		Assert.True(Mission.Until(() => FrontEnd.Location == "PreResult", 10.0f));
+		Commands.Click("Screen_GameChangerPopUp.OnNoThanks", null);
+		StandInPlayer.Wait(20.0f);
+
+		Commands.Click("Screen_GameOver.OnContinuePressed", null);
+		Assert.Equal("Map", FrontEnd.Location);
+		Assert.Equal(0, StandInPlayer.ExceptionCount);
+	}
+
+	[Fact]
 	public void ThePauseMenusSoundSwitchKeepsEffectsFromStartingAndMutesTheMusic()
 	{
 		Mission.Play(0);
@@ -76,6 +93,27 @@ public class MissionTests
 		Commands.Click("Screen_GameChangerPopUp.OnNoThanks", null);
 		Assert.Equal("GameOver", FrontEnd.Location);
 		Assert.Equal(LocalisationFacade.Instance.GetString("Results.SubtitleOutOfTime"), Screen_GameOver._pInstance._subTitle.text);
+
+		// A mission config that omits the time limit is untimed: no seconds in its brief, no
+		// loss out of time.
+		MissionDefinition untimed = MissionDefinition.CreateInstance();
+		ConfigData.ReadConfig(untimed, LitJson.JsonMapper.ToObject("{\"mowGoal\":{\"target\":25,\"uid\":1,\"requiredForWin\":true}}"));
+		Assert.StartsWith("You must ", untimed._pMissionBrief);
+		Assert.Equal(LocalisationFacade.Instance.GetString("Results.SubtitleGenericFail"), untimed.GetMissionResultMessage(Mission.Session));
+	}
+
+	[Fact]
+	public void AMowerStuckAgainstTheFenceShowsTheReversePromptWithItsSound()
+	{
+		Mission.Play(5);
+		// A HUD whose prompt has no blink root.
+		Screen_HUD.Instance._reversePromptBlinkRoot = null;
+		Mission.Steer(false, false, 8.0f);
+
+		Assert.True(Mission.Session._pIsPlaying);
+		Assert.True(Screen_HUD.Instance._reversePromptPopup.gameObject.activeSelf);
+		Assert.Contains(Screen_HUD.Instance.GetComponents<AudioSource>(), s => s.isPlaying);
+		Assert.Equal(0, StandInPlayer.ExceptionCount);
 	}
 
 	[Fact]
@@ -88,6 +126,7 @@ public class MissionTests
 			Mission.Play(0);
 			Assert.Equal(0.25f * Mission.Goal<MissionGoal_Mow>()._pGrassCollectedTarget, Mission.Session._pGrassCollected, 3);
 			Assert.InRange(Mission.Session._pTimeRemaining, 134.0f, 135.0f);
+			Assert.Equal(135.0f, Mission.Session._pTimeLimit);
 		}
 		finally
 		{

@@ -311,20 +311,29 @@ public class ProgressionTests
 	{
 		StartAtBoosts();
 		Screen_DialogueOverlay dialogue = Screen_DialogueOverlay._pInstance;
-		bool isDone = false;
+		int done = 0;
 
+		// The story's completion begins a follow-up story, whose own completion is heard too.
 		dialogue.BeginStory("Tutorial3_mapScreen3");
-		dialogue.setOnComplete(delegate() { isDone = true; });
-		StandInPlayer.Wait(0.5f);
-		Assert.Equal("You've learnt it all!", dialogue._leftDialogueLabel.text);
-		Assert.Equal("The Farmer", dialogue._leftNameLabel.text);
+		dialogue.setOnComplete(delegate()
+		{
+			done++;
+			dialogue.BeginStory("Tutorial3_mapScreen3");
+			dialogue.setOnComplete(delegate() { done++; });
+		});
+		for (int story = 1; story <= 2; story++)
+		{
+			StandInPlayer.Wait(0.5f);
+			Assert.Equal("You've learnt it all!", dialogue._leftDialogueLabel.text);
+			Assert.Equal("The Farmer", dialogue._leftNameLabel.text);
 
-		dialogue.OnNextPressed();
-		StandInPlayer.Wait(1.0f);
-		Assert.Equal("Daisy", dialogue._rightNameLabel.text);
-		dialogue.OnNextPressed();
-		StandInPlayer.Wait(0.5f);
-		Assert.True(isDone);
+			dialogue.OnNextPressed();
+			StandInPlayer.Wait(1.0f);
+			Assert.Equal("Daisy", dialogue._rightNameLabel.text);
+			dialogue.OnNextPressed();
+			StandInPlayer.Wait(0.5f);
+			Assert.Equal(story, done);
+		}
 	}
 
 	#endregion

@@ -76,6 +76,15 @@ public class SocialTests
 		Assert.Equal(!skip, log.Contains("Handheld.PlayFullScreenMovie: file://Movies/Intro.mp4"));
 		Assert.Equal(!skip, Screen_GarageDoor.Instance._door.gameObject.activeSelf);
 		Assert.False(GameDefines.GlobalDefines.IS_MUTE);
+
+		// The player mutes the sound; the movie shown again leaves it muted.
+		GameDefines.GlobalDefines.IS_MUTE = true;
+		Facades<FlowFacade>.Instance.GoBack();
+		StandInPlayer.Wait(1.0f);
+		bool isMute = GameDefines.GlobalDefines.IS_MUTE;
+		GameDefines.GlobalDefines.IS_MUTE = false;
+		Assert.Equal("TutorialStrip", FrontEnd.Location);
+		Assert.True(isMute);
 		Assert.Equal(0, StandInPlayer.ExceptionCount);
 	}
 
