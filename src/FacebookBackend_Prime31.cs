@@ -301,14 +301,15 @@ public class FacebookBackend_Prime31 : IFacebookBackend
 	void OnDialogResult(bool isSuccess)
 	{
 		// Cleared before the callback runs, so the callback may start a new dialog; the handler is
-		// nulled afterwards, so a late second event or the timeout finds no handler and does
-		// nothing.
+		// nulled before it runs too, so a late second event or the timeout finds no handler and
+		// does nothing, and a dialog that the callback starts keeps its own handler.
 		_isWaitingForDialog = false;
 		
 		if (_onDialogResult != null)
 		{
-			_onDialogResult(isSuccess);
+			DOnDialogResult onDialogResult = _onDialogResult;
 			_onDialogResult = null;
+			onDialogResult(isSuccess);
 		}
 	}
 	

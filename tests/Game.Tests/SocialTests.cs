@@ -196,6 +196,13 @@ public class SocialTests
 		StandInPlayer.Wait(0.5f);
 		Assert.Equal("Map", FrontEnd.Location);
 		Assert.Equal(0, StandInPlayer.ExceptionCount);
+
+		// A dialog's result may start the next dialog, whose result comes back in turn.
+		bool? isInvited = null;
+		FacebookFacade facebook = Facades<FacebookFacade>.Instance;
+		facebook.Share("", "", "", "", "", (isShared) => facebook.Invite("", "", (isSent) => isInvited = isSent));
+		StandInPlayer.Frames(3);
+		Assert.True(isInvited);
 	}
 
 	/// <summary>
