@@ -228,9 +228,13 @@ public class FacebookFacade : MonoBehaviour {
 	
 	public void Logout()
 	{
-		// Cleared before the backend check, so cached pictures are dropped even when no backend
-		// exists.
+		// Cleared before the backend check, so the user's pictures, token, id, info and friends are
+		// dropped even when no backend exists.
 		_cachedProfilePics.Clear();
+		_accessToken = null;
+		_userId = null;
+		_userInfo = null;
+		_friends = null;
 		if (_backend == null)
 		{
 			Debug.LogError("[FacebookFacade] No backend", gameObject);

@@ -94,6 +94,7 @@ public class SocialTests
 		Commands.Click("Screen_Title.OnFacebookLoginPressed", null);
 		StandInPlayer.Wait(1.0f);
 		Assert.False(DatabaseManager.Instance._pIsLoggedIn);
+		Assert.Equal("no user", Facades<FacebookFacade>.Instance._pUserName);
 		Assert.Equal(0, playerProgressionFacade.Instance._pPlayerPremiumCurrency);
 		Commands.Click("Screen_DailyReward.OnSkipPressed", null);
 		StandInPlayer.Wait(0.5f);
