@@ -89,7 +89,9 @@ public class Leaderboard : MonoBehaviour
 		if (allPlayerData == null || allPlayerData.Count == 0)
 		{
 			Debug.LogWarning("Leaderboard: No player data");
-			// On an empty reply the buttons stay disabled.
+			// On an empty reply the buttons follow the rows shown, so a page past the last one can
+			// go back up.
+			refreshButtons();
 			return;
 		}
 				

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Text.Json.Nodes;
 using UnityEngine;
 using Xunit;
 
@@ -183,10 +184,21 @@ public class SocialTests
 		Assert.Contains("[GameServicesFacade] Score " + score + " reported to level_1", log);
 		Assert.Contains("[GameServicesFacade] Achievement level_1_complete at 1", log);
 
+		// Nine friends' lower scores: with the player's they fill the leaderboard's page of ten.
+		JsonObject users = ServerStore.Load();
+		for (int i = 0; i < 9; i++)
+			users["3000000000" + i] = JsonNode.Parse("{\"name\":\"F\",\"missions\":{\"0\":{\"score\":1}}}");
+		ServerStore.Save(users);
 		Commands.Click("Screen_GameOver.OnLoginWithFacebookPressed", null);
 		StandInPlayer.Wait(20.0f);
 		LeaderboardRow first = Screen_GameOver._pInstance._leaderboardRef._rows[0];
 		Assert.Equal("Local Player " + score, first._nameLabel.text + " " + first._scoreLabel.text);
+		// The next page is empty; the page before it comes back.
+		Commands.Click("Leaderboard.OnDownPressed", null);
+		StandInPlayer.Frames(3);
+		Commands.Click("Leaderboard.OnUpPressed", null);
+		StandInPlayer.Frames(3);
+		Assert.True(first.gameObject.activeSelf);
 
 		int moolah = playerProgressionFacade.Instance._pPlayerPremiumCurrency;
 		Commands.Click("Screen_GameOver.OnContinuePressed", null);
