@@ -404,7 +404,9 @@ public class playerProgressionFacade : InitialisationObject, IPlayerLevelSource
 	protected override void OnDestroy ()
 	{
 		base.OnDestroy ();
-		_instance = null;
+		if (_instance == this) {
+			_instance = null;
+		}
 	}
 	
 	public override void startInitialising ()

@@ -297,6 +297,9 @@ public class ProgressionTests
 
 		FrontEnd.Restart();
 		StandInPlayer.Wait(4.0f);
+		// A second progression facade (a scene that holds one again) comes and goes; the first stays.
+		Object.Destroy(new GameObject().AddComponent<playerProgressionFacade>());
+		StandInPlayer.Step();
 
 		Assert.Equal("Title", FrontEnd.Location);
 		Assert.Equal(100, Ppf._pPlayerCowBells);
