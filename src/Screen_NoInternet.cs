@@ -179,8 +179,8 @@ public class Screen_NoInternet : ScreenBase
 		_isRequesting = false;
 		Debug.LogError(sysEx.Message);
 		
-		// Only a failed host lookup counts as no connection, and any other error leaves the screen
-		// to be restored.
+		// Any error counts as no connection, so the screen stays until a request succeeds; a failed
+		// host lookup is logged as such.
 		if(sysEx.Message.Contains("No such host is known"))
 		{
 			Debug.LogError("NO INTERNET FOUND");
@@ -189,7 +189,7 @@ public class Screen_NoInternet : ScreenBase
 		}
 		else
 		{
-			_hasNet = true;
+			_hasNet = false;
 		}
 	}
 	

@@ -262,12 +262,14 @@ public class SocialTests
 
 	/// <summary>
 	/// Offline, the credits wait on the connection check; retrying asks the test address, here a
-	/// server on this machine or a host that does not exist.
+	/// server on this machine, a port of this machine where nothing listens, or a host that does not
+	/// exist.
 	/// </summary>
 	[Theory]
-	[InlineData(true)]
-	[InlineData(false)]
-	public void TheCreditsWaitOfflineUntilTheConnectionCheckReachesTheTestAddress(bool isServerUp)
+	[InlineData(true, true)]
+	[InlineData(false, true)]
+	[InlineData(false, false)]
+	public void TheCreditsWaitOfflineUntilTheConnectionCheckReachesTheTestAddress(bool isServerUp, bool isHostFound)
 	{
 		TcpListener port = new TcpListener(IPAddress.Loopback, 0);
 		port.Start();
@@ -275,9 +277,12 @@ public class SocialTests
 		port.Stop();
 		HttpListener server = new HttpListener();
 		server.Prefixes.Add(url);
-		server.Start();
-		server.GetContextAsync().ContinueWith(t => { t.Result.Response.Close(new byte[] { (byte)'M' }, false); });
-		Environment.SetEnvironmentVariable("INTERNET_TEST_URL", isServerUp ? url : "http://no-such-host.invalid/");
+		if (isServerUp)
+		{
+			server.Start();
+			server.GetContextAsync().ContinueWith(t => { t.Result.Response.Close(new byte[] { (byte)'M' }, false); });
+		}
+		Environment.SetEnvironmentVariable("INTERNET_TEST_URL", isHostFound ? url : "http://no-such-host.invalid/");
 		try
 		{
 			StartAtTitle();
