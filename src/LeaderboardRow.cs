@@ -71,11 +71,11 @@ public class LeaderboardRow : MonoBehaviour
 		}
 		
 		int pos = -1;
-		int.TryParse(_variables[POSITION_KEY], NumberStyles.Integer, CultureInfo.InvariantCulture, out pos);
+		bool isParsed = int.TryParse(_variables[POSITION_KEY], NumberStyles.Integer, CultureInfo.InvariantCulture, out pos);
 		
 		
 		// Check for parsable position.
-		if (pos == -1)
+		if (!isParsed)
 		{
 			return false;
 		}
@@ -154,8 +154,13 @@ public class LeaderboardRow : MonoBehaviour
 		}
 		else
 		{
-			// Get a download of the player's profile picture.
-			Facades<FacebookFacade>.Instance.GetProfilePic(facebookAccountID, PROFILE_PICTURE_TYPE, OnProfilePictureDownloaded, null);
+			// Get a download of the player's profile picture; a picture that comes after the row
+			// has moved on to another player is not shown.
+			Facades<FacebookFacade>.Instance.GetProfilePic(facebookAccountID, PROFILE_PICTURE_TYPE, (picture) =>
+			{
+				if (hasVariable(FACEBOOK_KEY) && _variables[FACEBOOK_KEY] == facebookAccountID)
+					OnProfilePictureDownloaded(picture);
+			}, null);
 		}
 		
 		return true;
