@@ -583,16 +583,16 @@ public class Screen_LeaderBoard : ProjectScreenBase
 
 	private void onGotOwnProfilePic(Texture profilePicture)
 	{
-		if (profilePicture == null)
-			return;
-		
 		DatabaseManager DBM = DatabaseManager.Instance;
 		if (DBM._pIsLoggedInAndReady)
 		{
 			// Asks for the player's own top score as a single entry. onGotScore writes it into
-			// _scoreLabel.
-			DBM.makeFriendsScoresRequest(DatabaseManager.EMyScorePosition.TOP, 1, onGotScore, OnScoreError);
+			// _scoreLabel, and takes a failure too, which leaves the friends' request pending.
+			DBM.makeFriendsScoresRequest(DatabaseManager.EMyScorePosition.TOP, 1, onGotScore, onGotScore);
 		}
+		
+		if (profilePicture == null)
+			return;
 		
 		_profilePic.mainTexture = profilePicture;
 	}
