@@ -377,7 +377,7 @@ public class playerProgressionFacade : InitialisationObject, IPlayerLevelSource
 
 	/// <summary>
 	/// Only the first instance becomes the singleton. Every instance still resets its data and
-	/// subscribes to the global events.
+	/// subscribes to the global events, until it is destroyed.
 	/// </summary>
 	protected override void Awake ()
 	{
@@ -407,6 +407,12 @@ public class playerProgressionFacade : InitialisationObject, IPlayerLevelSource
 		if (_instance == this) {
 			_instance = null;
 		}
+		GameplayEvents._pPremiumCurrencyAwarded._pCallbacks -= awardPremiumCurrencyCallBack;
+		GameplayEvents._pGameCurrencyAwarded._pCallbacks -= awardInGameCurrencyCallBack;
+		GameplayEvents._pBoostTriggered._pCallbacks -= OnBoostTriggered;
+		DatabaseManager._pOnLoginStatusChanged -= OnLoginStatusChanged;
+		DatabaseManager._pOnFailedLoggedInRequest -= OnFailedLoggedInDatabaseRequest;
+		GameDefines.GlobalDefines._pOnSetCurrentMission -= RefreshCurrentMissionStats;
 	}
 	
 	public override void startInitialising ()
@@ -1651,6 +1657,7 @@ public class playerProgressionFacade : InitialisationObject, IPlayerLevelSource
                        tierData.TryGetInt(BOOST2, 9), 
                        tierData.TryGetInt(BOOST3, 9)
                        );
+        _playerProgress._playerStats._boostInventoryMoolah = getBoostMoolahInventory(tierData);
         
         tierData = dataToParse.TryGet("tutorial");
         if (tierData == null) {
@@ -1729,6 +1736,7 @@ public class playerProgressionFacade : InitialisationObject, IPlayerLevelSource
                             jd.TryGetInt(BOOST2, 9), 
                             jd.TryGetInt(BOOST3, 9)
                             );
+            _playerProgress._playerStats._boostInventoryMoolah = getBoostMoolahInventory(jd);
             
             if (TutorialManager.Instance != null) {
                 TutorialManager.Instance.loadTutorialProgress ();
