@@ -171,7 +171,9 @@ public class Screen_NoInternet : ScreenBase
 		_isRequesting = false;
 		Debug.LogError("ON WEBGET RESPONSE");
 		
-		_hasNet = true;
+		// Only an answer that holds the check string counts as a connection, not an error page or
+		// a captive portal's.
+		_hasNet = response.Text.Contains(_checkString);
 	}
 	
 	private void onError(Exception sysEx)

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using System.Text.Json.Nodes;
 using UnityEngine;
 using Xunit;
@@ -280,7 +281,7 @@ public class SocialTests
 		if (isServerUp)
 		{
 			server.Start();
-			server.GetContextAsync().ContinueWith(t => { t.Result.Response.Close(new byte[] { (byte)'M' }, false); });
+			server.GetContextAsync().ContinueWith(t => { t.Result.Response.Close(Encoding.UTF8.GetBytes(Screen_NoInternet.Instance._checkString), false); });
 		}
 		Environment.SetEnvironmentVariable("INTERNET_TEST_URL", isHostFound ? url : "http://no-such-host.invalid/");
 		try
