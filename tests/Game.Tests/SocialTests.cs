@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
+using System.Text.Json.Nodes;
 using UnityEngine;
 using Xunit;
 
@@ -103,6 +105,7 @@ public class SocialTests
 		Commands.Click("Screen_Title.OnFacebookLoginPressed", null);
 		StandInPlayer.Wait(1.0f);
 		Assert.False(DatabaseManager.Instance._pIsLoggedIn);
+		Assert.Equal("no user", Facades<FacebookFacade>.Instance._pUserName);
 		Assert.Equal(0, playerProgressionFacade.Instance._pPlayerPremiumCurrency);
 		Commands.Click("Screen_DailyReward.OnSkipPressed", null);
 		StandInPlayer.Wait(0.5f);
@@ -191,10 +194,21 @@ public class SocialTests
 		Assert.Contains("[GameServicesFacade] Score " + score + " reported to level_1", log);
 		Assert.Contains("[GameServicesFacade] Achievement level_1_complete at 1", log);
 
+		// Nine friends' lower scores: with the player's they fill the leaderboard's page of ten.
+		JsonObject users = ServerStore.Load();
+		for (int i = 0; i < 9; i++)
+			users["3000000000" + i] = JsonNode.Parse("{\"name\":\"F\",\"missions\":{\"0\":{\"score\":1}}}");
+		ServerStore.Save(users);
 		Commands.Click("Screen_GameOver.OnLoginWithFacebookPressed", null);
 		StandInPlayer.Wait(20.0f);
 		LeaderboardRow first = Screen_GameOver._pInstance._leaderboardRef._rows[0];
 		Assert.Equal("Local Player " + score, first._nameLabel.text + " " + first._scoreLabel.text);
+		// The next page is empty; the page before it comes back.
+		Commands.Click("Leaderboard.OnDownPressed", null);
+		StandInPlayer.Frames(3);
+		Commands.Click("Leaderboard.OnUpPressed", null);
+		StandInPlayer.Frames(3);
+		Assert.True(first.gameObject.activeSelf);
 
 		int moolah = playerProgressionFacade.Instance._pPlayerPremiumCurrency;
 		Commands.Click("Screen_GameOver.OnContinuePressed", null);
@@ -205,6 +219,13 @@ public class SocialTests
 		StandInPlayer.Wait(0.5f);
 		Assert.Equal("Map", FrontEnd.Location);
 		Assert.Equal(0, StandInPlayer.ExceptionCount);
+
+		// A dialog's result may start the next dialog, whose result comes back in turn.
+		bool? isInvited = null;
+		FacebookFacade facebook = Facades<FacebookFacade>.Instance;
+		facebook.Share("", "", "", "", "", (isShared) => facebook.Invite("", "", (isSent) => isInvited = isSent));
+		StandInPlayer.Frames(3);
+		Assert.True(isInvited);
 	}
 
 	/// <summary>
@@ -251,12 +272,14 @@ public class SocialTests
 
 	/// <summary>
 	/// Offline, the credits wait on the connection check; retrying asks the test address, here a
-	/// server on this machine or a host that does not exist.
+	/// server on this machine, a port of this machine where nothing listens, or a host that does not
+	/// exist.
 	/// </summary>
 	[Theory]
-	[InlineData(true)]
-	[InlineData(false)]
-	public void TheCreditsWaitOfflineUntilTheConnectionCheckReachesTheTestAddress(bool isServerUp)
+	[InlineData(true, true)]
+	[InlineData(false, true)]
+	[InlineData(false, false)]
+	public void TheCreditsWaitOfflineUntilTheConnectionCheckReachesTheTestAddress(bool isServerUp, bool isHostFound)
 	{
 		TcpListener port = new TcpListener(IPAddress.Loopback, 0);
 		port.Start();
@@ -264,9 +287,12 @@ public class SocialTests
 		port.Stop();
 		HttpListener server = new HttpListener();
 		server.Prefixes.Add(url);
-		server.Start();
-		server.GetContextAsync().ContinueWith(t => { t.Result.Response.Close(new byte[] { (byte)'M' }, false); });
-		Environment.SetEnvironmentVariable("INTERNET_TEST_URL", isServerUp ? url : "http://no-such-host.invalid/");
+		if (isServerUp)
+		{
+			server.Start();
+			server.GetContextAsync().ContinueWith(t => { t.Result.Response.Close(Encoding.UTF8.GetBytes(Screen_NoInternet.Instance._checkString), false); });
+		}
+		Environment.SetEnvironmentVariable("INTERNET_TEST_URL", isHostFound ? url : "http://no-such-host.invalid/");
 		try
 		{
 			StartAtTitle();
