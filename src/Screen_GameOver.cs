@@ -628,9 +628,12 @@ public class Screen_GameOver : ProjectScreenBase, IPlayerLevelSource
 		_instance = null;
 		GameplayEvents._pGameCurrencyAwarded._pCallbacks -= OnCowbellAwarded;
 		GameplayEvents._pPremiumCurrencyAwarded._pCallbacks -= OnCashAwarded;
-		if (_isBoostCallbacksAdded && Screen_BoostSelect.Instance != null && ManagerBoost._pExists)
+		if (Screen_BoostSelect.Instance != null)
 		{
 			Screen_BoostSelect.Instance._pOnBoostSlotUnlocked -= OnBoostSlotUnlocked;
+		}
+		if (ManagerBoost._pExists)
+		{
 			ManagerBoost._pInstance._pOnBoostUnlocked -= OnBoostUnlocked;
 		}
 	}
