@@ -621,8 +621,8 @@ public class MowerDynamics : MonoBehaviour, Collider2d.IOwner
 			if (isOnGround)
 			{
 				// account for drag which we otherwise don't have control over on this axis...
-				float angSpeed = _rp._groundDrag * _rotSpeed * _rotSpeed;
-				float angDrag = -angSpeed * Mathf.Sign(_rotSpeed);
+				float angDragMag = _rp._groundDrag * _rotSpeed * _rotSpeed;
+				float angDrag = -angDragMag * Mathf.Sign(_rotSpeed);
 				_rotSpeed += angDrag/_angMass * dt;
 				
 				DoGroundBumpiness(dt);
@@ -1082,15 +1082,15 @@ public class MowerDynamics : MonoBehaviour, Collider2d.IOwner
 	
 	void UpdateGroundInfo()
 	{
-		GardenMaterialId groundMatIndex;
+		GardenMaterialId groundMaterialId;
 		
 		// Fills the ground height and material for the current position. The plane's distance is
 		// then kept in step with that height.
-		GardenInfo.Instance.GetGroundInfo(_pPosition, out _groundHeight, out groundMatIndex, false);
+		GardenInfo.Instance.GetGroundInfo(_pPosition, out _groundHeight, out groundMaterialId, false);
 		
 		if (GardenMaterialManager.Exists)
 		{
-			_groundMaterial = GardenMaterialManager.Instance.GetMaterial(groundMatIndex);
+			_groundMaterial = GardenMaterialManager.Instance.GetMaterial(groundMaterialId);
 		}
 		else
 		{
