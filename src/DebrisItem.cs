@@ -361,12 +361,12 @@ public class DebrisItem : MonoBehaviour, MirevexEngine.ObjectSpawner.ISpawnObjec
 		if (mowerFacade != null)
 		{
 			// Vector from mower centre to debris centre
-			Vector3 vectorToMower = transform.position - mowerFacade._pMowerPosition;
+			Vector3 vectorFromMower = transform.position - mowerFacade._pMowerPosition;
 			// Horizontal distance only, so the vortex reaches debris at any height above or below
 			// the mower.
-			Vector3 vectorToMower2d = vectorToMower;
-			vectorToMower2d.y = 0.0f;
-			float distance2d = vectorToMower2d.magnitude;
+			Vector3 vectorFromMower2d = vectorFromMower;
+			vectorFromMower2d.y = 0.0f;
+			float distance2d = vectorFromMower2d.magnitude;
 
 			// Inside vortex?
 			float vortexRadius = mowerFacade._pVortexRadius;
@@ -377,22 +377,22 @@ public class DebrisItem : MonoBehaviour, MirevexEngine.ObjectSpawner.ISpawnObjec
 			}
 
 			// Clamp to ground:
-			if (vectorToMower.y < 0.0f)
+			if (vectorFromMower.y < 0.0f)
 			{
 				// Debris below the mower centre is pushed out sideways rather than downward into
 				// the ground.
-				vectorToMower.y = 0.0f;
+				vectorFromMower.y = 0.0f;
 			}
 
 			// Inside mower?
-			float distance = vectorToMower.magnitude;
+			float distance = vectorFromMower.magnitude;
 			float collisionRadius = mowerFacade._pCollisionRadius;
 			if (distance < collisionRadius)
 			{
 				MirevexPhysics.RigidBody3d.DoCollisionResponse(
 					_body,
 					mowerFacade._pMowerRigidBody3d,
-					vectorToMower.normalized,
+					vectorFromMower.normalized,
 					transform.position,
 					collisionRadius - distance,
 					0.1f,	// bounce
