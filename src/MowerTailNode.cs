@@ -453,14 +453,14 @@ public abstract class MowerTailNode : MonoBehaviour, IMowerTailNodeAnchor, Colli
         {
             // Link direction turned 90° about world up.
             Vector3 perp = new Vector3(dir.z, 0.0f, -dir.x);
-            float prevPerpSpeed = Vector3.Dot(newVel, perp);
-            float currPerpSpeed = Vector3.Dot(anchorVel, perp);
+            float nodePerpSpeed = Vector3.Dot(newVel, perp);
+            float anchorPerpSpeed = Vector3.Dot(anchorVel, perp);
             // At the angle limit, sideways speed is raised to the anchor's only when the node
             // would otherwise keep moving further past the limit.
-            if (clippedAngle > 0.0f && prevPerpSpeed < currPerpSpeed ||
-                clippedAngle < 0.0f && prevPerpSpeed > currPerpSpeed)
+            if (clippedAngle > 0.0f && nodePerpSpeed < anchorPerpSpeed ||
+                clippedAngle < 0.0f && nodePerpSpeed > anchorPerpSpeed)
             {
-                newVel += (currPerpSpeed - prevPerpSpeed) * perp;
+                newVel += (anchorPerpSpeed - nodePerpSpeed) * perp;
             }
         }
 
