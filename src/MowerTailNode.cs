@@ -495,8 +495,7 @@ public abstract class MowerTailNode : MonoBehaviour, IMowerTailNodeAnchor, Colli
             if (curSpeed < _upConstraintSpeed)
                 force = MathHelper.Lerp(0.0f, 0.0f, _upConstraintSpeed, force, curSpeed);
             
-            Vector3 impulse = force * anchorUp;
-            _rp.ApplyForce(impulse, dt, true);
+            _rp.ApplyForce(force * anchorUp, dt, true);
         }
     }
 
