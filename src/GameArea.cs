@@ -137,7 +137,7 @@ public class GameArea : PolyArea, MirevexPhysics.Collider2d.IOwner
 
 		// The scene point is converted to collision space first. The result is false when there is
 		// no GardenInfo.
-		Vector2 colliderPoint = (Vector2)GardenInfo.Instance.SceneToCollisionPoint(point);
+		Vector2 colliderPoint = GardenInfo.Instance.SceneToCollisionPoint(point);
 		return _collider.ContainsPoint(colliderPoint);
 	}
 	#endregion
@@ -182,7 +182,7 @@ public class GameArea : PolyArea, MirevexPhysics.Collider2d.IOwner
 		}
 
 		// The transform is set before syncing, so the sync sees the area's current placement.
-		_colliderTransform.Position = (Vector2)GardenInfo.Instance.SceneToCollisionPoint(this.transform.position);
+		_colliderTransform.Position = GardenInfo.Instance.SceneToCollisionPoint(this.transform.position);
 		_colliderTransform.Rotation = GardenInfo.Instance.SceneToCollisionRotation(this.transform.eulerAngles);
 		GardenInfo.SyncColliderWithGameArea(_collider, this);
 	}

@@ -531,9 +531,9 @@ public abstract class MowerTailNode : MonoBehaviour, IMowerTailNodeAnchor, Colli
     /// </summary>
     private void OnBeginCollisionDetection()
     {
-        _colliderTransform.Position = (Vector2)GardenInfo.Instance.SceneToCollisionPoint(_bodyPosition);
+        _colliderTransform.Position = GardenInfo.Instance.SceneToCollisionPoint(_bodyPosition);
         _colliderTransform.Rotation = GardenInfo.Instance.SceneToCollisionRotation(_bodyRotation.eulerAngles);
-        _colliderVelocity = (Vector2)GardenInfo.Instance.SceneToCollisionDirection(_bodyVelocity);
+        _colliderVelocity = GardenInfo.Instance.SceneToCollisionDirection(_bodyVelocity);
 
         _collider.OnOwnerPositionChanged(false);
         // Walls are rebuilt from this pass's contacts only.
