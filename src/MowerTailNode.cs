@@ -453,14 +453,14 @@ public abstract class MowerTailNode : MonoBehaviour, IMowerTailNodeAnchor, Colli
         {
             // Link direction turned 90° about world up.
             Vector3 perp = new Vector3(dir.z, 0.0f, -dir.x);
-            float prevPerpSpeed = Vector3.Dot(newVel, perp);
-            float currPerpSpeed = Vector3.Dot(anchorVel, perp);
+            float nodePerpSpeed = Vector3.Dot(newVel, perp);
+            float anchorPerpSpeed = Vector3.Dot(anchorVel, perp);
             // At the angle limit, sideways speed is raised to the anchor's only when the node
             // would otherwise keep moving further past the limit.
-            if (clippedAngle > 0.0f && prevPerpSpeed < currPerpSpeed ||
-                clippedAngle < 0.0f && prevPerpSpeed > currPerpSpeed)
+            if (clippedAngle > 0.0f && nodePerpSpeed < anchorPerpSpeed ||
+                clippedAngle < 0.0f && nodePerpSpeed > anchorPerpSpeed)
             {
-                newVel += (currPerpSpeed - prevPerpSpeed) * perp;
+                newVel += (anchorPerpSpeed - nodePerpSpeed) * perp;
             }
         }
 
@@ -495,8 +495,7 @@ public abstract class MowerTailNode : MonoBehaviour, IMowerTailNodeAnchor, Colli
             if (curSpeed < _upConstraintSpeed)
                 force = MathHelper.Lerp(0.0f, 0.0f, _upConstraintSpeed, force, curSpeed);
             
-            Vector3 impulse = force * anchorUp;
-            _rp.ApplyForce(impulse, dt, true);
+            _rp.ApplyForce(force * anchorUp, dt, true);
         }
     }
 
@@ -532,9 +531,9 @@ public abstract class MowerTailNode : MonoBehaviour, IMowerTailNodeAnchor, Colli
     /// </summary>
     private void OnBeginCollisionDetection()
     {
-        _colliderTransform.Position = (Vector2)GardenInfo.Instance.SceneToCollisionPoint(_bodyPosition);
+        _colliderTransform.Position = GardenInfo.Instance.SceneToCollisionPoint(_bodyPosition);
         _colliderTransform.Rotation = GardenInfo.Instance.SceneToCollisionRotation(_bodyRotation.eulerAngles);
-        _colliderVelocity = (Vector2)GardenInfo.Instance.SceneToCollisionDirection(_bodyVelocity);
+        _colliderVelocity = GardenInfo.Instance.SceneToCollisionDirection(_bodyVelocity);
 
         _collider.OnOwnerPositionChanged(false);
         // Walls are rebuilt from this pass's contacts only.
