@@ -76,31 +76,23 @@ public class MissionGoal_Exit : MissionGoal
 	
 	protected override void OnGetTitleText(out string text)
 	{
-		string title = LocalisationFacade.Instance.GetString("Goals.DefaultExitTitle");
-
-		text = title;
+		text = LocalisationFacade.Instance.GetString("Goals.DefaultExitTitle");
 	}
 
 	protected override void OnGetBriefText(out string text)
 	{
-		string brief = LocalisationFacade.Instance.GetString("Goals.DefaultExitBrief");
-
-		text = brief;
+		text = LocalisationFacade.Instance.GetString("Goals.DefaultExitBrief");
 	}
 
 	protected override void OnGetResultText(out string text)
 	{
 		if (_pIsAchieved)
 		{
-			string achieved = LocalisationFacade.Instance.GetString("Goals.DefaultExitAchieved");
-
-			text = achieved;
+			text = LocalisationFacade.Instance.GetString("Goals.DefaultExitAchieved");
 		}
 		else
 		{
-			string fail = LocalisationFacade.Instance.GetString("Goals.DefaultExitFailed");
-
-			text = fail;
+			text = LocalisationFacade.Instance.GetString("Goals.DefaultExitFailed");
 		}
 	}
 
@@ -127,9 +119,7 @@ public class MissionGoal_Exit : MissionGoal
 	{
 		if (type == EMessageType.WARNING)
 		{
-			string exitMessage = LocalisationFacade.Instance.GetString("Goals.DefaultExitMessage");
-			
-			text = exitMessage;
+			text = LocalisationFacade.Instance.GetString("Goals.DefaultExitMessage");
 		}
 		else
 		{

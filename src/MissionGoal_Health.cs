@@ -50,9 +50,7 @@ public class MissionGoal_Health : MissionGoal
 
 	protected override void OnGetTitleText(out string text)
 	{
-		string title = LocalisationFacade.Instance.GetString("Goals.DefaultHealthTitle");
-
-		text = title;
+		text = LocalisationFacade.Instance.GetString("Goals.DefaultHealthTitle");
 	}
 
 	protected override void OnGetBriefText(out string text)
@@ -89,9 +87,7 @@ public class MissionGoal_Health : MissionGoal
 		}
 		else
 		{
-			string fullFail = LocalisationFacade.Instance.GetString("Goals.DefaultHealthFullFail");
-			
-			text = fullFail;
+			text = LocalisationFacade.Instance.GetString("Goals.DefaultHealthFullFail");
 		}
 	}
 

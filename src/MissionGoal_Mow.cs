@@ -68,25 +68,19 @@ public class MissionGoal_Mow : MissionGoal
 
 	protected override void OnGetTitleText(out string text)
 	{
-		string title = LocalisationFacade.Instance.GetString("Goals.DefaultMowTitle");
-
-		text = title;
+		text = LocalisationFacade.Instance.GetString("Goals.DefaultMowTitle");
 	}
 
 	protected override void OnGetBriefText(out string text)
 	{
-		string brief = LocalisationFacade.Instance.GetString("Goals.DefaultMowBrief");
-
-		text = brief;
+		text = LocalisationFacade.Instance.GetString("Goals.DefaultMowBrief");
 	}
 
 	protected override void OnGetResultText(out string text)
 	{
 		if (_pIsAchieved)
 		{
-			string achieved = LocalisationFacade.Instance.GetString("Goals.DefaultMowAchieved");
-
-			text = achieved;
+			text = LocalisationFacade.Instance.GetString("Goals.DefaultMowAchieved");
 		}
 		else if (_pSession != null)
 		{
@@ -96,9 +90,7 @@ public class MissionGoal_Mow : MissionGoal
 		}
 		else
 		{
-			string fail = LocalisationFacade.Instance.GetString("Goals.DefaultMowFailed");
-
-			text = fail;
+			text = LocalisationFacade.Instance.GetString("Goals.DefaultMowFailed");
 		}
 	}
 
@@ -112,9 +104,7 @@ public class MissionGoal_Mow : MissionGoal
 	{
 		if (_pIsAchieved)
 		{
-			string shareMessage = LocalisationFacade.Instance.GetString("Share.Message.MowGoal");
-
-			text = shareMessage;
+			text = LocalisationFacade.Instance.GetString("Share.Message.MowGoal");
 		}
 		else
 		{
@@ -127,15 +117,11 @@ public class MissionGoal_Mow : MissionGoal
 		// A positive rate means mowing is too slow. A zero rate means mowing has stopped.
 		if (type == EMessageType.WARNING && _collectionRate > 0.0f)
 		{
-			string slowMessage = LocalisationFacade.Instance.GetString("Goals.DefaultMowSlowMessage");
-			
-			text = slowMessage;
+			text = LocalisationFacade.Instance.GetString("Goals.DefaultMowSlowMessage");
 		}
 		else
 		{
-			string stopMessage = LocalisationFacade.Instance.GetString("Goals.DefaultMowStopMessage");
-			
-			text = stopMessage;
+			text = LocalisationFacade.Instance.GetString("Goals.DefaultMowStopMessage");
 		}
 	}
 

@@ -37,8 +37,7 @@ public class MissionGoal_Points : MissionGoal
 	}
 	
 	protected override void OnGetTitleText(out string text) {
-        string locStr = LocalisationFacade.Instance.GetString("Goals.DefaultPointsTitle");
-        text = locStr;
+        text = LocalisationFacade.Instance.GetString("Goals.DefaultPointsTitle");
 	}
 	
 	protected override void OnGetBriefText(out string text) {
@@ -89,12 +88,10 @@ public class MissionGoal_Points : MissionGoal
         // A positive rate means the player is scoring too slowly; a zero or negative rate gets the
         // "stopped" message instead.
         if ( type == EMessageType.WARNING && _scoringRate > 0.0f ) {
-            string locStr = LocalisationFacade.Instance.GetString("Goals.DefaultScoreSlowMessage");
-            text = locStr;
+            text = LocalisationFacade.Instance.GetString("Goals.DefaultScoreSlowMessage");
         }
         else {
-           string locStr = LocalisationFacade.Instance.GetString("Goals.DefaultScoreStopMessage");
-           text = locStr;
+           text = LocalisationFacade.Instance.GetString("Goals.DefaultScoreStopMessage");
         }
     }
 

@@ -45,8 +45,7 @@ public class MissionGoal_Time : MissionGoal
 	}
 	
 	protected override void OnGetTitleText(out string text) {
-        string locStr = LocalisationFacade.Instance.GetString("Goals.DefaultTimeTitle");
-        text = locStr;
+        text = LocalisationFacade.Instance.GetString("Goals.DefaultTimeTitle");
 	}
 	
 	protected override void OnGetBriefText(out string text) {
@@ -75,8 +74,7 @@ public class MissionGoal_Time : MissionGoal
                 text = locStr;
             }
             else {
-                string locStr = LocalisationFacade.Instance.GetString("Goals.DefaultTimeFullFail");
-                text = locStr;
+                text = LocalisationFacade.Instance.GetString("Goals.DefaultTimeFullFail");
             }
         }
     }
