@@ -357,7 +357,7 @@ public class MissionDefinition : ScriptableObject, ConfigData.ITarget
 				{
 					for (int i = 0; i < length; ++i)
 					{
-						_goals.Add((MissionGoal)MissionGoal.CreateInstance<MissionGoal_Destroy>(this));
+						_goals.Add(MissionGoal.CreateInstance<MissionGoal_Destroy>(this));
 					}
 				}
 				break;
@@ -367,7 +367,7 @@ public class MissionDefinition : ScriptableObject, ConfigData.ITarget
 				{
 					for (int i = 0; i < length; ++i)
 					{
-						_goals.Add((MissionGoal)MissionGoal.CreateInstance<MissionGoal_Collect>(this));
+						_goals.Add(MissionGoal.CreateInstance<MissionGoal_Collect>(this));
 					}
 				}
 				break;
@@ -429,49 +429,49 @@ public class MissionDefinition : ScriptableObject, ConfigData.ITarget
 			case	"mowGoal":
 				if (_goals != null)
 				{
-					_goals.Add((MissionGoal)MissionGoal.CreateInstance<MissionGoal_Mow>(this));
+					_goals.Add(MissionGoal.CreateInstance<MissionGoal_Mow>(this));
 				}
 				break;
 
 			case	"pointsGoal":
 				if (_goals != null)
 				{
-					_goals.Add((MissionGoal)MissionGoal.CreateInstance<MissionGoal_Points>(this));
+					_goals.Add(MissionGoal.CreateInstance<MissionGoal_Points>(this));
 				}
 				break;
 
 			case	"comboGoal":
 				if (_goals != null)
 				{
-					_goals.Add((MissionGoal)MissionGoal.CreateInstance<MissionGoal_Combo>(this));
+					_goals.Add(MissionGoal.CreateInstance<MissionGoal_Combo>(this));
 				}
 				break;
 
 			case	"boostGoal":
 				if (_goals != null)
 				{
-					_goals.Add((MissionGoal)MissionGoal.CreateInstance<MissionGoal_Boost>(this));
+					_goals.Add(MissionGoal.CreateInstance<MissionGoal_Boost>(this));
 				}
 				break;
 
 			case	"healthGoal":
 				if (_goals != null)
 				{
-					_goals.Add((MissionGoal)MissionGoal.CreateInstance<MissionGoal_Health>(this));
+					_goals.Add(MissionGoal.CreateInstance<MissionGoal_Health>(this));
 				}
 				break;
 
 			case	"timeGoal":
 				if (_goals != null)
 				{
-					_goals.Add((MissionGoal)MissionGoal.CreateInstance<MissionGoal_Time>(this));
+					_goals.Add(MissionGoal.CreateInstance<MissionGoal_Time>(this));
 				}
 				break;
 
 			case	"exitGoal":
 				if (_goals != null)
 				{
-					_goals.Add((MissionGoal)MissionGoal.CreateInstance<MissionGoal_Exit>(this));
+					_goals.Add(MissionGoal.CreateInstance<MissionGoal_Exit>(this));
 				}
 				break;
 		}
