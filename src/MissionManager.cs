@@ -192,8 +192,7 @@ public class MissionManager : InitialisationObject, ConfigData.ITarget, ILocatio
             return null;
 
         // Null entries are skipped; the first definition with a matching id wins if ids repeat.
-        MissionDefinition mission = _missions.Find(m => (m != null) && (m._pMissionId == missionId));
-        return mission;
+        return _missions.Find(m => (m != null) && (m._pMissionId == missionId));
     }
 
     // Config data! //
