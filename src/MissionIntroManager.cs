@@ -149,7 +149,6 @@ public class MissionIntroManager : MonoBehaviour, ILocationHandler
 		bool endState = false;
 		if(_pMissionDef._pHasIntroCamera)
 		{
-			string cameraId = _pMissionDef._pIntroCameraId;
 			if(SplineCameraFacade.Instance != null && SplineCameraFacade.Instance.IsFinished())
 			{
 				SplineCameraFacade.Instance.StopIntroCam();
