@@ -195,23 +195,23 @@ public static class GameChangers
 
             Screen_GameChangerPopUp.EPurchaseType popupType = _popupLookup[gameChangerType];
 
-            Screen_GameChangerPopUp.DOnResult changerPopupOnResult = delegate(bool onBuyPressed, bool onBuySuccess) 
+            Screen_GameChangerPopUp.DOnResult changerPopupOnResult = delegate(bool isBuyPressed, bool isBuySuccess) 
                 {    
-                    if (onBuySuccess)
+                    if (isBuySuccess)
                     {
                         onApply();
                     }
                     else
                     {
-                        // NOTE: onBuyPressed is true whenever the user clicked UBYV.
+                        // NOTE: isBuyPressed is true whenever the user clicked UBYV.
                         // We should only bring back the background if this game changer is part of a popup tip and the user did NOT click UBYV
 
-                        if (!onBuyPressed && isHidePopupBackgrounds)
+                        if (!isBuyPressed && isHidePopupBackgrounds)
                         {
                             Screen_WaitingForShop._pIsRequestHideBackground = false;
                         }
                     
-                        onNoApply(onBuyPressed, null);
+                        onNoApply(isBuyPressed, null);
                     }
                 };
 
