@@ -1165,11 +1165,11 @@ public class Screen_HUD : ScreenBase, Screen_HUDMessage.IMessageProvider
         }
 
         // hide / show mowbar
-        playerProgressionFacade mowBarState = playerProgressionFacade.Instance;
+        playerProgressionFacade playerProgression = playerProgressionFacade.Instance;
 
         // The mow bar is hidden during the first tutorial. The else branch also runs when _mowBar
         // is null, which throws.
-        if (mowBarState != null && mowBarState._pTutorialLevel == 0 && _mowBar != null)
+        if (playerProgression != null && playerProgression._pTutorialLevel == 0 && _mowBar != null)
         {
             _mowBar.gameObject.SetActive(false);
         }
