@@ -127,8 +127,8 @@ public class Screen_HUDBoostButton : MonoBehaviour {
 
 		bool isPremiumCurrency;
 		int currencyValue;
-		bool canBoostBeActivated = ManagerBoost._pInstance.CanAffordBoostUsage(_type, out isPremiumCurrency, out currencyValue);
-		if (canBoostBeActivated) {
+		bool canAffordBoost = ManagerBoost._pInstance.CanAffordBoostUsage(_type, out isPremiumCurrency, out currencyValue);
+		if (canAffordBoost) {
 			if (ManagerBoost._pInstance.TriggerBoost(_pType, true)) {
 				// Track the boost being activated
 				if (Facades<TrackingFacade>.Instance != null) {
