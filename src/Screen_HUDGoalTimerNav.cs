@@ -179,7 +179,7 @@ public class Screen_HUDGoalTimerNav : MonoBehaviour {
 			} break;
 		}
 
-		RefreshLayout2();
+		RefreshBoxLayout();
 	}
 
 
@@ -311,7 +311,7 @@ public class Screen_HUDGoalTimerNav : MonoBehaviour {
 	/// Only active elements take space. For example, icon 40 plus timer 60 with spacing 10 gives
 	/// boxW 110, so the icon sits at x -55 and the timer at x -5.
 	/// </summary>
-	void RefreshLayout2() {
+	void RefreshBoxLayout() {
 		float boxW = 0f;
 
 		float iconBoxW = 0f;
