@@ -1107,9 +1107,8 @@ public class Screen_GameOver : ProjectScreenBase, IPlayerLevelSource
 			{
 				// Have we beat the level
 				playerProgressionFacade.MissionStats missionStats = playerProgression.getSavedMissionSessionStats(GlobalDefines._pCurrentMissionIndex, false);
-				bool mainGoal = missionStats._mainGoal;
 
-				if(!mainGoal)
+				if(!missionStats._mainGoal)
 				{				
 					// NO - just increment the tutorial level by one
 					++playerProgression._pTutorialLevel;

@@ -180,7 +180,6 @@ public class Screen_HUDInfoPanel : MonoBehaviour {
 		{
 			_fillBarWidth = 1.0f;
 		}
-		float normValue = _pNormValue;
-		_fillBar.fillAmount = normValue;
+		_fillBar.fillAmount = _pNormValue;
 	}
 }

@@ -421,8 +421,7 @@ public class Screen_HUDMowBar : MonoBehaviour, ConfigData.ITarget
 			return;
 		}
 
-		LitJson.JsonData jsonData = _configFiles._pDefaultConfigData;
-		ConfigData.ReadConfig(this, jsonData);
+		ConfigData.ReadConfig(this, _configFiles._pDefaultConfigData);
 
 	}
 }
