@@ -17,7 +17,7 @@ public class Screen_HUDMessage : MonoBehaviour {
 	public int				_tweenOutGroup;
 	public float			_onScreenTime;
 
-	private EMessageState	_currentState = 0;
+	private EMessageState	_currentState = EMessageState.WAITING_FOR_MESSAGE;
 	private float			_stateTimer = 0;
 
 	private IMessageProvider _messageProvider = null;
