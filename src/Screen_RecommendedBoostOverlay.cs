@@ -47,9 +47,9 @@ public class Screen_RecommendedBoostOverlay : ScreenBase
 	{
 		base.OnShowScreen();
 
-		int ss = _boostIcons.Count;
-		if (ss > _recomCount) ss = _recomCount;
-		for (int i = 0; i < ss; i++)
+		int iconCount = _boostIcons.Count;
+		if (iconCount > _recomCount) iconCount = _recomCount;
+		for (int i = 0; i < iconCount; i++)
 		{
 			_boostIcons[i].spriteName = _recomIcons[i].spriteName;
 		}
@@ -61,13 +61,13 @@ public class Screen_RecommendedBoostOverlay : ScreenBase
 	/// </summary>
 	void slotSetup()
 	{
-		int ss = getPlayerSlotCount();
-		if (ss > _recomCount) ss = _recomCount;
-		ss--;
+		int layoutIndex = getPlayerSlotCount();
+		if (layoutIndex > _recomCount) layoutIndex = _recomCount;
+		layoutIndex--;
 
 		for (int i = 0; i < _slots.Length; i++)
 		{
-			if (i == ss)
+			if (i == layoutIndex)
 			{
 				_slots[i].SetActive(true);
 			}
@@ -77,17 +77,17 @@ public class Screen_RecommendedBoostOverlay : ScreenBase
 			}
 		}
 
-		if (ss < 0)
+		if (layoutIndex < 0)
 			return;
 
 		// Only child sprites whose name contains "Texture" count as icon targets. Inactive
 		// children are included, so the order follows the layout's hierarchy.
-		UISprite[] us = _slots[ss].GetComponentsInChildren<UISprite>(true);
-		for (int i = 0; i < us.Length; i++)
+		UISprite[] layoutSprites = _slots[layoutIndex].GetComponentsInChildren<UISprite>(true);
+		for (int i = 0; i < layoutSprites.Length; i++)
 		{
-			if (us[i].name.Contains("Texture"))
+			if (layoutSprites[i].name.Contains("Texture"))
 			{
-				_boostIcons.Add(us[i]);
+				_boostIcons.Add(layoutSprites[i]);
 			}
 		}
 	}
@@ -106,12 +106,12 @@ public class Screen_RecommendedBoostOverlay : ScreenBase
 		int slots = getPlayerSlotCount();
 
 		MissionDefinition md = Screen_Brief._pInstance._missionBoostInfo;
-		UISprite[] us = Screen_Brief._pInstance._recomendedSprites;
+		UISprite[] briefSprites = Screen_Brief._pInstance._recomendedSprites;
 		// Walks the brief's sprites from last to first. With 3 sprites, the indices visited are 2,
 		// 1, 0.
-		for (int i = us.Length, j = 0; j < i; j++)
+		for (int i = briefSprites.Length, j = 0; j < i; j++)
 		{
-			if (us[i - 1 - j].enabled)
+			if (briefSprites[i - 1 - j].enabled)
 			{
 				int boostNumb = i - 1 - j;
 
@@ -119,7 +119,7 @@ public class Screen_RecommendedBoostOverlay : ScreenBase
 				// Recommended boosts the player owns none of are left out entirely.
 				if (playerProgressionFacade.Instance.getBoostInventory((int)bt) > 0)
 				{
-					_recomIcons.Add(us[boostNumb]);
+					_recomIcons.Add(briefSprites[boostNumb]);
 					_recomBoosts.Add(bt);
 				}
 			}
@@ -179,9 +179,9 @@ public class Screen_RecommendedBoostOverlay : ScreenBase
 	/// </summary>
 	public int  getPlayerSlotCount()
 	{
-		UISprite[] us = Screen_Brief._pInstance._recomendedSprites;
+		UISprite[] briefSprites = Screen_Brief._pInstance._recomendedSprites;
 		int cnt = 0;
-		for(int i = 0; i < us.Length;i++)
+		for(int i = 0; i < briefSprites.Length;i++)
 		{
 			if(Screen_BoostSelect.Instance.IsBoostSlotUnlocked(i))
 			{
