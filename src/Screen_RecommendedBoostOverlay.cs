@@ -226,7 +226,7 @@ public class Screen_RecommendedBoostOverlay : ScreenBase
 
 		MissionDefinition md = Screen_Brief._pInstance._missionBoostInfo;
 
-		int sucess = 0;
+		int slotIndex = 0;
 		int recomSpritesCount = _boostIcons.Count;
 		for (int i = 0; i < recomSpritesCount; i++)
 		{
@@ -245,46 +245,46 @@ public class Screen_RecommendedBoostOverlay : ScreenBase
 				if (setFreeSlot(bt))
 					continue;
 
-				// With no empty slot left, sucess walks the slots in order. A slot is overwritten
+				// With no empty slot left, slotIndex walks the slots in order. A slot is overwritten
 				// only if it doesn't already hold a recommended boost; either way, the walk moves
 				// on to the next slot.
-				if (sucess == 0)
+				if (slotIndex == 0)
 				{
-					if (checkCurrentSlot(sucess))
+					if (checkCurrentSlot(slotIndex))
 					{
 						GlobalDefines._pBoostLeft = bt;
-						sucess++;
+						slotIndex++;
 						continue;
 					}
 					else
 					{
-						sucess++;
+						slotIndex++;
 					}
 				}
-				if (sucess == 1)
+				if (slotIndex == 1)
 				{
-					if (checkCurrentSlot(sucess) && Screen_BoostSelect.Instance.IsBoostSlotUnlocked(1))
+					if (checkCurrentSlot(slotIndex) && Screen_BoostSelect.Instance.IsBoostSlotUnlocked(1))
 					{
 						GlobalDefines._pBoostRight = bt;
-						sucess++;
+						slotIndex++;
 						continue;
 					}
 					else
 					{
-						sucess++;
+						slotIndex++;
 					}
 				}
-				if (sucess == 2)
+				if (slotIndex == 2)
 				{
-					if (checkCurrentSlot(sucess) && Screen_BoostSelect.Instance.IsBoostSlotUnlocked(2))
+					if (checkCurrentSlot(slotIndex) && Screen_BoostSelect.Instance.IsBoostSlotUnlocked(2))
 					{
 						GlobalDefines._pBoostRight2 = bt;
-						sucess++;
+						slotIndex++;
 						continue;
 					}
 					else
 					{
-						sucess++;
+						slotIndex++;
 					}
 				}
 			}
