@@ -388,13 +388,13 @@ public class Screen_Brief : ProjectScreenBase {
 		DatabaseManager dbManager = DatabaseManager.Instance;
 		// The score-to-beat request is made only when the database is logged in and ready and the
 		// zone data has no error.
-		bool loginAttempted = dbManager != null && dbManager._pIsLoggedInAndReady;
+		bool isLoggedInAndReady = dbManager != null && dbManager._pIsLoggedInAndReady;
 		
-		_FB_LoggedInRef.SetActive(loginAttempted);
-		_FB_LoggedOutRef.SetActive(!loginAttempted);
+		_FB_LoggedInRef.SetActive(isLoggedInAndReady);
+		_FB_LoggedOutRef.SetActive(!isLoggedInAndReady);
 		
 		// Look up best scores
-		if(loginAttempted && GameDefines.GlobalDefines._pZoneDataError == null) {
+		if(isLoggedInAndReady && GameDefines.GlobalDefines._pZoneDataError == null) {
 			dbManager.makeScoreToBeatRequest(OnScoreToBeatSuccess, OnScoreToBeatError);
 		}
 	}
