@@ -43,10 +43,10 @@ public class StreetProgressManager : InitialisationObject, ConfigData.ITarget
 		{
 			return this;
 		}
-		int houseIdx = path._pIndices[1].Value;
-		if (houseIdx >= 0 && houseIdx < _streets.Count)
+		int streetIdx = path._pIndices[1].Value;
+		if (streetIdx >= 0 && streetIdx < _streets.Count)
 		{
-			return _streets[houseIdx];
+			return _streets[streetIdx];
 		}
 		return this;
 	}

@@ -93,11 +93,11 @@ public class StreetProgressState : ConfigData.ITarget
 	/// <summary>
 	/// Loads the container serialized data.
 	/// </summary>
-	public void LoadSerializedData(ConfigFiles _streetConfigFiles)
+	public void LoadSerializedData(ConfigFiles streetConfigFiles)
 	{
 		// Reads the default config into this street through the ITarget callbacks, which build the
 		// houses and goals.
-		ConfigData.ReadConfig(this, _streetConfigFiles._pDefaultConfigData);
+		ConfigData.ReadConfig(this, streetConfigFiles._pDefaultConfigData);
 	}	
 	
 	/// <summary>
