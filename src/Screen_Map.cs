@@ -69,7 +69,7 @@ public class Screen_Map : ProjectScreenBase
 
 	private bool _mowerMoving = false;
 	private float _mowTimer = 0.0f;
-	private float _yof = 0.0f;
+	private float _mowStartScrollY = 0.0f;
 
 	private Vector3 _mowStartPos = new Vector3();
 	private Vector3 _mowEndPos = new Vector3();
@@ -260,7 +260,7 @@ public class Screen_Map : ProjectScreenBase
 			// Positions were captured in world space when the segment began, so shift them by how
 			// far the scroll view has moved in world y since then; this keeps the marker on its
 			// path while the map scrolls under it.
-			float ofset = _scrollViewRef.transform.position.y-_yof;
+			float ofset = _scrollViewRef.transform.position.y-_mowStartScrollY;
 			Vector3 tempMowStartPos = new Vector3(_mowStartPos.x, _mowStartPos.y+ofset, _mowStartPos.z);
 			Vector3 tempMowEndPos = new Vector3(_mowEndPos.x, _mowEndPos.y+ofset, _mowEndPos.z);
 
@@ -487,7 +487,7 @@ public class Screen_Map : ProjectScreenBase
 		_mowerMoving = true;
 		_mowTimer = 0.0f;
 
-		_yof= _scrollViewRef.transform.position.y;
+		_mowStartScrollY= _scrollViewRef.transform.position.y;
 
 		// Requires _pCurrentMissionIndex of at least 1.
 		Vector3 startPos = _missionNodes[GameDefines.GlobalDefines._pCurrentMissionIndex-1].transform.position;
@@ -508,7 +508,7 @@ public class Screen_Map : ProjectScreenBase
 		_mowerMoving = true;
 		_mowTimer = 0.0f;
 
-		_yof= _scrollViewRef.transform.position.y;
+		_mowStartScrollY= _scrollViewRef.transform.position.y;
 
 		Vector3 startPos = _missionNodes[_mowButtonIndex].transform.position;
 		Vector3 endPos =_missionNodes[_mowButtonIndex + ofset].transform.position;
