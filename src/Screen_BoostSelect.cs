@@ -585,14 +585,14 @@ public class Screen_BoostSelect : ProjectScreenBase
 		
 		_ppf.awardCurrency(-_moolahCost, Currencies.POUND_NOTES);
 		
-		// _tempBt and _moolahCost are set in upgradeBoost just before the pop-up opens, so this
-		// handler must only run from that pop-up.
-		managerBoost.IncrementBoostUpgradeLevel(_tempBt);
+		// _moolahUpgradeBoost and _moolahCost are set in upgradeBoost just before the pop-up opens, so
+		// this handler must only run from that pop-up.
+		managerBoost.IncrementBoostUpgradeLevel(_moolahUpgradeBoost);
 		
-		_ppf.setBoostInventory((int)_tempBt, managerBoost.GetBoostUpgradeLevel(_tempBt));
+		_ppf.setBoostInventory((int)_moolahUpgradeBoost, managerBoost.GetBoostUpgradeLevel(_moolahUpgradeBoost));
     		Screen_ResourceBar.Instance.Refresh();
 
-		setupBoost(_tempBt);
+		setupBoost(_moolahUpgradeBoost);
 
 		_ppf.SavePlayerData(true);
 		
@@ -1479,7 +1479,7 @@ public class Screen_BoostSelect : ProjectScreenBase
 				// short gives 2.5, charged as 3.
 				float convert = cowBellsNeeded / 10.0f;
 				_moolahCost = Mathf.CeilToInt(convert);
-				_tempBt = bt;
+				_moolahUpgradeBoost = bt;
 				Screen_CowBellPopUp.Show(cowBellsNeeded, _moolahCost, OnNoUseMoolah, OnYesUseMoolah);
 			}
 
@@ -1846,7 +1846,7 @@ public class Screen_BoostSelect : ProjectScreenBase
 	private playerProgressionFacade _ppf;
 
 	private int _moolahCost;
-	private GameDefines.EBoostType _tempBt;
+	private GameDefines.EBoostType _moolahUpgradeBoost;
 
 	private bool _fade;
 	#endregion
