@@ -660,15 +660,13 @@ public class Screen_BoostSelect : ProjectScreenBase
 			data = jData.TryGet(SLOT_LOCK + i);
 			if (data != null)
 			{
-				bool state = (bool)data;
-				_boostSlots[i]._unlocked = state;
+				_boostSlots[i]._unlocked = (bool)data;
 			}
 
 			data = jData.TryGet(SLOT_MOOLAH + i);
 			if (data != null)
 			{
-				bool useMoolah = (bool)data;
-				_boostSlots[i]._usedMoolah = useMoolah;
+				_boostSlots[i]._usedMoolah = (bool)data;
 			}
 		}
 		
@@ -1477,8 +1475,7 @@ public class Screen_BoostSelect : ProjectScreenBase
 				int cowBellsNeeded = boostCost - playerCowBells;
 				// Missing cow bells convert to premium currency at 10 per unit, rounded up: 25
 				// short gives 2.5, charged as 3.
-				float convert = cowBellsNeeded / 10.0f;
-				_moolahCost = Mathf.CeilToInt(convert);
+				_moolahCost = Mathf.CeilToInt(cowBellsNeeded / 10.0f);
 				_moolahUpgradeBoost = bt;
 				Screen_CowBellPopUp.Show(cowBellsNeeded, _moolahCost, OnNoUseMoolah, OnYesUseMoolah);
 			}

@@ -440,9 +440,8 @@ public class Screen_Map : ProjectScreenBase
 		Vector3 buttonPos = _missionButtons[bestIndex].transform.position;
 		Vector3 localPos = _scrollTransform.InverseTransformPoint(buttonPos);
 
-		float newY = currentPos.y - localPos.y;
 
-		_targetY = newY;
+		_targetY = currentPos.y - localPos.y;
 		_scrollStartTime = RealTime.time;
 		_scrollingMap = true;
 		_scrollMissionButton = _missionButtons[bestIndex];

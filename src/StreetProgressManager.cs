@@ -28,8 +28,7 @@ public class StreetProgressManager : InitialisationObject, ConfigData.ITarget
 	void ConfigData.ITarget.SetArrayLength(ConfigData.IPath path, int length) { }
 	int ConfigData.ITarget.GetArrayLength(ConfigData.IPath path)
 	{
-		int arrayLen = 0;
-		return arrayLen;
+		return 0;
 	}
 
 	void ConfigData.ITarget.BeginRead(ConfigData.IPath path) { }

@@ -95,8 +95,7 @@ public class consumableInventory
             // Missing keys leave the current slot value unchanged rather than resetting it.
             if (consumableData != null)
             {
-                bool val = (bool)consumableData;
-                _slots[i] = val;                
+                _slots[i] = (bool)consumableData;
             }
         }
     }
@@ -123,8 +122,7 @@ public class consumableInventory
             data = jsonConsumable.TryGet(CONSUMABLE_STATE + i);
             if (data != null)
             {
-                bool v = (bool)data;
-                _slots[i] = v;                
+                _slots[i] = (bool)data;
             }
         }        
     }
