@@ -1077,7 +1077,7 @@ public class Screen_BoostSelect : ProjectScreenBase
 		UILabel[] labels;
 
 		// Loops over the nine boost entries, one per boost button handler.
-		for(int h = 0; h < 9; h++)
+		for(int h = 0; h < (int)GameDefines.EBoostType.NUM_BOOST_TYPES; h++)
 		{
         	labels = _slotRefs[h].GetComponentsInChildren<UILabel>(true);
         	

@@ -574,7 +574,7 @@ public class TutorialManager : InitialisationObject
 			_sdo.BeginStory("Tutorial3_boostScreen");
 			Screen_DialogueOverlay._pInstance.setOnComplete(tutorial3BoostScreenDone);
 			
-			Screen_BoostSelect.Instance._slot01_icon.spriteName = Screen_BoostSelect.Instance._boostIconNames[5];
+			Screen_BoostSelect.Instance._slot01_icon.spriteName = Screen_BoostSelect.Instance._boostIconNames[(int)GameDefines.EBoostType.RADIUS];
 			Screen_BoostSelect.Instance._slot01_icon.enabled = true;
 			// The left slot is preset to radius, with its icon, so only the right slot remains for
 			// the player to fill with speed.

@@ -73,8 +73,8 @@ public class consumableInventory
 
         writer.WriteObjectStart();
 
-        // Loops to a literal 3, which must match MAX_SLOTS and the loops in both parse methods.
-        for (int i = 0; i < 3; ++i)
+        // Loops to MAX_SLOTS, as do the loops in both parse methods.
+        for (int i = 0; i < MAX_SLOTS; ++i)
         {
             writer.WritePropertyName(CONSUMABLE_STATE + i);
             writer.Write(_slots[i]);
@@ -89,7 +89,7 @@ public class consumableInventory
     {        
         JsonData consumableData;
 
-        for (int i = 0; i < 3; ++i)
+        for (int i = 0; i < MAX_SLOTS; ++i)
         {
             consumableData = jData.TryGet(CONSUMABLE_STATE + i);
             // Missing keys leave the current slot value unchanged rather than resetting it.
@@ -117,7 +117,7 @@ public class consumableInventory
         JsonData jsonConsumable = JsonMapper.ToObject(reader);        
         JsonData data;
 
-        for (int i = 0; i < 3; ++i)
+        for (int i = 0; i < MAX_SLOTS; ++i)
         {
             data = jsonConsumable.TryGet(CONSUMABLE_STATE + i);
             if (data != null)
