@@ -144,7 +144,7 @@ public class Screen_Map : ProjectScreenBase
 			float posX = 0.0f;
 			for( int row = 0; row < _sheepRowCount; ++row )
 			{
-				float sheepType = (float)UnityEngine.Random.value;
+				float sheepType = UnityEngine.Random.value;
 				bool shadowFlipped = false;
 				if( UnityEngine.Random.value > 0.5f )
 				{
