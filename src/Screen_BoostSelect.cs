@@ -585,14 +585,14 @@ public class Screen_BoostSelect : ProjectScreenBase
 		
 		_ppf.awardCurrency(-_moolahCost, Currencies.POUND_NOTES);
 		
-		// _tempBt and _moolahCost are set in upgradeBoost just before the pop-up opens, so this
-		// handler must only run from that pop-up.
-		managerBoost.IncrementBoostUpgradeLevel(_tempBt);
+		// _moolahUpgradeBoost and _moolahCost are set in upgradeBoost just before the pop-up opens, so
+		// this handler must only run from that pop-up.
+		managerBoost.IncrementBoostUpgradeLevel(_moolahUpgradeBoost);
 		
-		_ppf.setBoostInventory((int)_tempBt, managerBoost.GetBoostUpgradeLevel(_tempBt));
+		_ppf.setBoostInventory((int)_moolahUpgradeBoost, managerBoost.GetBoostUpgradeLevel(_moolahUpgradeBoost));
     		Screen_ResourceBar.Instance.Refresh();
 
-		setupBoost(_tempBt);
+		setupBoost(_moolahUpgradeBoost);
 
 		_ppf.SavePlayerData(true);
 		
@@ -660,15 +660,13 @@ public class Screen_BoostSelect : ProjectScreenBase
 			data = jData.TryGet(SLOT_LOCK + i);
 			if (data != null)
 			{
-				bool state = (bool)data;
-				_boostSlots[i]._unlocked = state;
+				_boostSlots[i]._unlocked = (bool)data;
 			}
 
 			data = jData.TryGet(SLOT_MOOLAH + i);
 			if (data != null)
 			{
-				bool useMoolah = (bool)data;
-				_boostSlots[i]._usedMoolah = useMoolah;
+				_boostSlots[i]._usedMoolah = (bool)data;
 			}
 		}
 		
@@ -1079,7 +1077,7 @@ public class Screen_BoostSelect : ProjectScreenBase
 		UILabel[] labels;
 
 		// Loops over the nine boost entries, one per boost button handler.
-		for(int h = 0; h < 9; h++)
+		for(int h = 0; h < (int)GameDefines.EBoostType.NUM_BOOST_TYPES; h++)
 		{
         	labels = _slotRefs[h].GetComponentsInChildren<UILabel>(true);
         	
@@ -1477,9 +1475,8 @@ public class Screen_BoostSelect : ProjectScreenBase
 				int cowBellsNeeded = boostCost - playerCowBells;
 				// Missing cow bells convert to premium currency at 10 per unit, rounded up: 25
 				// short gives 2.5, charged as 3.
-				float convert = cowBellsNeeded / 10.0f;
-				_moolahCost = Mathf.CeilToInt(convert);
-				_tempBt = bt;
+				_moolahCost = Mathf.CeilToInt(cowBellsNeeded / 10.0f);
+				_moolahUpgradeBoost = bt;
 				Screen_CowBellPopUp.Show(cowBellsNeeded, _moolahCost, OnNoUseMoolah, OnYesUseMoolah);
 			}
 
@@ -1846,7 +1843,7 @@ public class Screen_BoostSelect : ProjectScreenBase
 	private playerProgressionFacade _ppf;
 
 	private int _moolahCost;
-	private GameDefines.EBoostType _tempBt;
+	private GameDefines.EBoostType _moolahUpgradeBoost;
 
 	private bool _fade;
 	#endregion

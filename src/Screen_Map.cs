@@ -69,7 +69,7 @@ public class Screen_Map : ProjectScreenBase
 
 	private bool _mowerMoving = false;
 	private float _mowTimer = 0.0f;
-	private float _yof = 0.0f;
+	private float _mowStartScrollY = 0.0f;
 
 	private Vector3 _mowStartPos = new Vector3();
 	private Vector3 _mowEndPos = new Vector3();
@@ -144,7 +144,7 @@ public class Screen_Map : ProjectScreenBase
 			float posX = 0.0f;
 			for( int row = 0; row < _sheepRowCount; ++row )
 			{
-				float sheepType = (float)UnityEngine.Random.value;
+				float sheepType = UnityEngine.Random.value;
 				bool shadowFlipped = false;
 				if( UnityEngine.Random.value > 0.5f )
 				{
@@ -260,7 +260,7 @@ public class Screen_Map : ProjectScreenBase
 			// Positions were captured in world space when the segment began, so shift them by how
 			// far the scroll view has moved in world y since then; this keeps the marker on its
 			// path while the map scrolls under it.
-			float ofset = _scrollViewRef.transform.position.y-_yof;
+			float ofset = _scrollViewRef.transform.position.y-_mowStartScrollY;
 			Vector3 tempMowStartPos = new Vector3(_mowStartPos.x, _mowStartPos.y+ofset, _mowStartPos.z);
 			Vector3 tempMowEndPos = new Vector3(_mowEndPos.x, _mowEndPos.y+ofset, _mowEndPos.z);
 
@@ -440,9 +440,8 @@ public class Screen_Map : ProjectScreenBase
 		Vector3 buttonPos = _missionButtons[bestIndex].transform.position;
 		Vector3 localPos = _scrollTransform.InverseTransformPoint(buttonPos);
 
-		float newY = currentPos.y - localPos.y;
 
-		_targetY = newY;
+		_targetY = currentPos.y - localPos.y;
 		_scrollStartTime = RealTime.time;
 		_scrollingMap = true;
 		_scrollMissionButton = _missionButtons[bestIndex];
@@ -487,7 +486,7 @@ public class Screen_Map : ProjectScreenBase
 		_mowerMoving = true;
 		_mowTimer = 0.0f;
 
-		_yof= _scrollViewRef.transform.position.y;
+		_mowStartScrollY= _scrollViewRef.transform.position.y;
 
 		// Requires _pCurrentMissionIndex of at least 1.
 		Vector3 startPos = _missionNodes[GameDefines.GlobalDefines._pCurrentMissionIndex-1].transform.position;
@@ -508,7 +507,7 @@ public class Screen_Map : ProjectScreenBase
 		_mowerMoving = true;
 		_mowTimer = 0.0f;
 
-		_yof= _scrollViewRef.transform.position.y;
+		_mowStartScrollY= _scrollViewRef.transform.position.y;
 
 		Vector3 startPos = _missionNodes[_mowButtonIndex].transform.position;
 		Vector3 endPos =_missionNodes[_mowButtonIndex + ofset].transform.position;

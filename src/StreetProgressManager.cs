@@ -28,8 +28,7 @@ public class StreetProgressManager : InitialisationObject, ConfigData.ITarget
 	void ConfigData.ITarget.SetArrayLength(ConfigData.IPath path, int length) { }
 	int ConfigData.ITarget.GetArrayLength(ConfigData.IPath path)
 	{
-		int arrayLen = 0;
-		return arrayLen;
+		return 0;
 	}
 
 	void ConfigData.ITarget.BeginRead(ConfigData.IPath path) { }
@@ -43,10 +42,10 @@ public class StreetProgressManager : InitialisationObject, ConfigData.ITarget
 		{
 			return this;
 		}
-		int houseIdx = path._pIndices[1].Value;
-		if (houseIdx >= 0 && houseIdx < _streets.Count)
+		int streetIdx = path._pIndices[1].Value;
+		if (streetIdx >= 0 && streetIdx < _streets.Count)
 		{
-			return _streets[houseIdx];
+			return _streets[streetIdx];
 		}
 		return this;
 	}
