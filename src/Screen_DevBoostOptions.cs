@@ -26,9 +26,9 @@ public class Screen_DevBoostOptions : ScreenBase
 		base.Awake();
 		
 		// fill out possible boost types
-		_boostStrings = new System.Collections.Generic.List<string>(9);
+		_boostStrings = new System.Collections.Generic.List<string>((int)GameDefines.EBoostType.NUM_BOOST_TYPES);
 		// Uses the names of the first nine boost types, in enum order.
-		for (int i = 0; i < 9; i++)
+		for (int i = 0; i < (int)GameDefines.EBoostType.NUM_BOOST_TYPES; i++)
 		{
 			_boostStrings.Insert(i, ((GameDefines.EBoostType)i).ToString());
 		}

@@ -106,7 +106,7 @@ public class Screen_Options : ScreenBase
 		// Boost indices run from 0 to 8. Any boost held is set to upgrade level 1 and its stock to
 		// 0, while boosts not held are left as they are.
 		for (int boostIndex = 0;
-			boostIndex < 9;
+			boostIndex < (int)GameDefines.EBoostType.NUM_BOOST_TYPES;
 			boostIndex++)
 		{
 			int boostInventory = playerProgressionFacade.Instance.getBoostInventory(boostIndex);
