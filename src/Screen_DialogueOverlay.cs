@@ -374,15 +374,13 @@ public class Screen_DialogueOverlay : ProjectScreenBase
         if (nextEntry._leftDialogueImage != null)
         {
             DialogueManager.Instance.SetDialogueImage(ref _leftImageLabel, nextEntry._leftDialogueImage, atlasList);
-            string dialogueName = DialogueManager.Instance.GetDialogueName(nextEntry._leftDialogueImage);
-            _leftNameLabel.text = dialogueName;
+            _leftNameLabel.text = DialogueManager.Instance.GetDialogueName(nextEntry._leftDialogueImage);
         }
 
         if (nextEntry._rightDialogueImage != null)
         {
             DialogueManager.Instance.SetDialogueImage(ref _rightImageLabel, nextEntry._rightDialogueImage, atlasList);
-            string dialogueName = DialogueManager.Instance.GetDialogueName(nextEntry._rightDialogueImage);
-            _rightNameLabel.text = dialogueName;
+            _rightNameLabel.text = DialogueManager.Instance.GetDialogueName(nextEntry._rightDialogueImage);
         }
         
         string localisation = LocalisationFacade.Instance.GetString(nextEntry._localisationId);

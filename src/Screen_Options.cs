@@ -127,8 +127,6 @@ public class Screen_Options : ScreenBase
 	
 	public void OnResetDemo()
 	{
-		playerProgressionFacade playerProgression = playerProgressionFacade.Instance;
-		
 		// Missions 0 to 20 are reset to unlocked and unplayed, with score 0 and every goal
 		// cleared.
 		for (int i = 0; i < 21; i++)

@@ -43,10 +43,9 @@ public class Screen_TutorialStrip : ScreenBase
 			
 		}
 		
-		int idx = GameDefines.GlobalDefines._pCurrentMissionIndex;
 		
 		
-		ShowPage(idx);
+		ShowPage(GameDefines.GlobalDefines._pCurrentMissionIndex);
 	}
 	
 	
