@@ -106,7 +106,7 @@ public class Screen_Options : ScreenBase
 		// Boost indices run from 0 to 8. Any boost held is set to upgrade level 1 and its stock to
 		// 0, while boosts not held are left as they are.
 		for (int boostIndex = 0;
-			boostIndex < 9;
+			boostIndex < (int)GameDefines.EBoostType.NUM_BOOST_TYPES;
 			boostIndex++)
 		{
 			int boostInventory = playerProgressionFacade.Instance.getBoostInventory(boostIndex);
@@ -127,8 +127,6 @@ public class Screen_Options : ScreenBase
 	
 	public void OnResetDemo()
 	{
-		playerProgressionFacade playerProgression = playerProgressionFacade.Instance;
-		
 		// Missions 0 to 20 are reset to unlocked and unplayed, with score 0 and every goal
 		// cleared.
 		for (int i = 0; i < 21; i++)
