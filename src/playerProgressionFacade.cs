@@ -430,8 +430,8 @@ public class playerProgressionFacade : InitialisationObject, IPlayerLevelSource
 		
 		_playerProgress._accountInfo = new playerAccountInfo ();
 		_playerProgress._playerStats = new playerGameInfo ();
-		_playerProgress._playerStats._boostInventory = new int[9];
-		_playerProgress._playerStats._boostInventoryMoolah = new bool[9];
+		_playerProgress._playerStats._boostInventory = new int[(int)GameDefines.EBoostType.NUM_BOOST_TYPES];
+		_playerProgress._playerStats._boostInventoryMoolah = new bool[(int)GameDefines.EBoostType.NUM_BOOST_TYPES];
 		
 		_playerProgress._lifeTimeStats = new playerLifeTimeInfo ();
 
@@ -1521,7 +1521,7 @@ public class playerProgressionFacade : InitialisationObject, IPlayerLevelSource
 		Extensions.WriteValue (j, COWBELLS, cowbells);
 		Extensions.WriteValue (j, PREMIUM, premium);
 		// Each boost count is keyed by its EBoostType name for index i, so renaming or reordering
-		// that enum orphans saved counts. getBoostInventory reads exactly 9 entries.
+		// that enum orphans saved counts. getBoostInventory reads exactly NUM_BOOST_TYPES entries.
 		for (int i=0; i<boostInventory.Length; i++) {
 			Extensions.WriteValue (j, ((GameDefines.EBoostType)i).ToString (), boostInventory [i]);
 		}
@@ -1638,7 +1638,7 @@ public class playerProgressionFacade : InitialisationObject, IPlayerLevelSource
             Debug.LogError("NO datbase PLAYER data found");
             return;
         }
-        // Boost slots default to 9 when missing, and tutorial level is not restored from this
+        // Boost slots default to NUM_BOOST_TYPES when missing, and tutorial level is not restored from this
         // section.
         LoadPlayerData(tierData.TryGetString(PLAYER_NAME, ""), 
                        tierData.TryGetString(FACEBOOKID, ""), 
@@ -1653,9 +1653,9 @@ public class playerProgressionFacade : InitialisationObject, IPlayerLevelSource
                        tierData.TryGetBool(LIKED, false), 
                        tierData.TryGetBool(FOLLOWED, false), 
                        tierData.TryGetBool(REMOVED_ADS, false), 
-                       tierData.TryGetInt(BOOST1, 9), 
-                       tierData.TryGetInt(BOOST2, 9), 
-                       tierData.TryGetInt(BOOST3, 9)
+                       tierData.TryGetInt(BOOST1, (int)GameDefines.EBoostType.NUM_BOOST_TYPES), 
+                       tierData.TryGetInt(BOOST2, (int)GameDefines.EBoostType.NUM_BOOST_TYPES), 
+                       tierData.TryGetInt(BOOST3, (int)GameDefines.EBoostType.NUM_BOOST_TYPES)
                        );
         _playerProgress._playerStats._boostInventoryMoolah = getBoostMoolahInventory(tierData);
         
@@ -1732,9 +1732,9 @@ public class playerProgressionFacade : InitialisationObject, IPlayerLevelSource
                             jd.TryGetBool(LIKED, false), 
                             jd.TryGetBool(FOLLOWED, false), 
                             jd.TryGetBool(REMOVED_ADS, false), 
-                            jd.TryGetInt(BOOST1, 9), 
-                            jd.TryGetInt(BOOST2, 9), 
-                            jd.TryGetInt(BOOST3, 9)
+                            jd.TryGetInt(BOOST1, (int)GameDefines.EBoostType.NUM_BOOST_TYPES), 
+                            jd.TryGetInt(BOOST2, (int)GameDefines.EBoostType.NUM_BOOST_TYPES), 
+                            jd.TryGetInt(BOOST3, (int)GameDefines.EBoostType.NUM_BOOST_TYPES)
                             );
             _playerProgress._playerStats._boostInventoryMoolah = getBoostMoolahInventory(jd);
             
@@ -1830,8 +1830,8 @@ public class playerProgressionFacade : InitialisationObject, IPlayerLevelSource
 	/// </summary>
 	private int[] getBoostInventory (JsonData jData)
 	{
-		int[] temp = new int[9];
-		for (int i = 0; i < 9; i++) {
+		int[] temp = new int[(int)GameDefines.EBoostType.NUM_BOOST_TYPES];
+		for (int i = 0; i < (int)GameDefines.EBoostType.NUM_BOOST_TYPES; i++) {
 			temp [i] = jData.TryGetInt (((GameDefines.EBoostType)i).ToString (), 0);
 		}
 		return temp;
@@ -1839,8 +1839,8 @@ public class playerProgressionFacade : InitialisationObject, IPlayerLevelSource
 	
 	private bool[] getBoostMoolahInventory (JsonData jData)
 	{
-		bool[] temp = new bool[9];
-		for (int i = 0; i < 9; i++) {
+		bool[] temp = new bool[(int)GameDefines.EBoostType.NUM_BOOST_TYPES];
+		for (int i = 0; i < (int)GameDefines.EBoostType.NUM_BOOST_TYPES; i++) {
 			temp [i] = jData.TryGetBool (BOOST_MOOLAH + "_" + i, false);
 		}
 		return temp;
