@@ -1527,8 +1527,7 @@ public class playerProgressionFacade : InitialisationObject, IPlayerLevelSource
 		}
 		// The loop bound uses boostInventory.Length, so boostMoolah must be at least that long.
 		for (int i=0; i<boostInventory.Length; i++) {
-			string s = BOOST_MOOLAH + "_" + i;
-			Extensions.WriteValue (j, s, boostMoolah [i]);
+			Extensions.WriteValue (j, BOOST_MOOLAH + "_" + i, boostMoolah [i]);
 		}
 		Extensions.WriteValue (j, INVITE_COUNT, inviteCount);
 		Extensions.WriteValue (j, SHARE_COUNT, shareCount);
@@ -2256,8 +2255,7 @@ public class playerProgressionFacade : InitialisationObject, IPlayerLevelSource
 		j.WriteArrayEnd ();
 		
 		if (!alreadyHasWriter) {
-			string r = Extensions.EndJson ();
-			return r;
+			return Extensions.EndJson ();
 		}
 		return null;
 	}
