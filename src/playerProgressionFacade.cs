@@ -2372,12 +2372,12 @@ public class playerProgressionFacade : InitialisationObject, IPlayerLevelSource
 			if (c > 0) {
 				JsonData gStat = goal [0];
 				_optiData = false;
-				int _uid = gStat.TryGetInt (MOW_UID, -1);
-				if (_uid < 0) {
+				int uid = gStat.TryGetInt (MOW_UID, -1);
+				if (uid < 0) {
 					_optiData = true;
-					_uid = gStat.TryGetInt (MOW_UID, -1);
+					uid = gStat.TryGetInt (MOW_UID, -1);
 				}
-				if (_uid > -1) {
+				if (uid > -1) {
 					// Entry j is written into list slot j, so the saved order and count must match
 					// the list InitMissionStats built from the mission definition. More saved
 					// entries than list slots throws an out-of-range exception.
@@ -2389,12 +2389,12 @@ public class playerProgressionFacade : InitialisationObject, IPlayerLevelSource
 					}
 				} else {
 					_optiData = false;
-					_uid = gStat.TryGetInt (COLLECT_UID, -1);
-					if (_uid < 0) {
+					uid = gStat.TryGetInt (COLLECT_UID, -1);
+					if (uid < 0) {
 						_optiData = true;
-						_uid = gStat.TryGetInt (COLLECT_UID, -1);
+						uid = gStat.TryGetInt (COLLECT_UID, -1);
 					}
-					if (_uid > -1) {
+					if (uid > -1) {
 						for (int j=0; j<c; j++) {	//collect
 							gStat = goal [j];
 							ms._collectedGoals [j]._achieved = handleBool(gStat, COLLECT_ACHIEVED);
@@ -2403,12 +2403,12 @@ public class playerProgressionFacade : InitialisationObject, IPlayerLevelSource
 						}
 					} else {
 						_optiData = false;
-						_uid = gStat.TryGetInt (DESTROY_UID, -1);
-						if (_uid < 0) {
+						uid = gStat.TryGetInt (DESTROY_UID, -1);
+						if (uid < 0) {
 							_optiData = true;
-							_uid = gStat.TryGetInt (DESTROY_UID, -1);
+							uid = gStat.TryGetInt (DESTROY_UID, -1);
 						}
-						if (_uid > -1) {
+						if (uid > -1) {
 							for (int j=0; j<c; j++) {	//destroy
 								gStat = goal [j];
 								ms._destroyedGoals [j]._achieved = handleBool(gStat, DESTROY_ACHIEVED);
@@ -2417,12 +2417,12 @@ public class playerProgressionFacade : InitialisationObject, IPlayerLevelSource
 							}
 						} else {
 							_optiData = false;
-							_uid = gStat.TryGetInt (POINTS_UID, -1);
-							if (_uid < 0) {
+							uid = gStat.TryGetInt (POINTS_UID, -1);
+							if (uid < 0) {
 								_optiData = true;
-								_uid = gStat.TryGetInt (POINTS_UID, -1);
+								uid = gStat.TryGetInt (POINTS_UID, -1);
 							}
-							if (_uid > -1) {
+							if (uid > -1) {
 								for (int j=0; j<c; j++) {	//point
 									gStat = goal [j];
 									ms._pointGoals [j]._achieved = handleBool(gStat, POINTS_GOAL);
@@ -2431,12 +2431,12 @@ public class playerProgressionFacade : InitialisationObject, IPlayerLevelSource
 								}
 							} else {
 								_optiData = false;
-								_uid = gStat.TryGetInt (COMBO_UID, -1);
-								if (_uid < 0) {
+								uid = gStat.TryGetInt (COMBO_UID, -1);
+								if (uid < 0) {
 									_optiData = true;
-									_uid = gStat.TryGetInt (COMBO_UID, -1);
+									uid = gStat.TryGetInt (COMBO_UID, -1);
 								}
-								if (_uid > -1) {
+								if (uid > -1) {
 									for (int j=0; j<c; j++) {	//combo
 										gStat = goal [j];
 										ms._comboGoals [j]._achieved = handleBool(gStat, COMBO_ACHIEVED);
@@ -2445,12 +2445,12 @@ public class playerProgressionFacade : InitialisationObject, IPlayerLevelSource
 									}
 								} else {
 									_optiData = false;
-									_uid = gStat.TryGetInt (BOOST_UID, -1);
-									if (_uid < 0) {
+									uid = gStat.TryGetInt (BOOST_UID, -1);
+									if (uid < 0) {
 										_optiData = true;
-										_uid = gStat.TryGetInt (BOOST_UID, -1);
+										uid = gStat.TryGetInt (BOOST_UID, -1);
 									}
-									if (_uid > -1) {
+									if (uid > -1) {
 										for (int j=0; j<c; j++) {	//boost
 											gStat = goal [j];
 											ms._boostGoals [j]._achieved = handleBool(gStat, BOOST_ACHIEVED);
@@ -3078,7 +3078,7 @@ public class playerProgressionFacade : InitialisationObject, IPlayerLevelSource
 		
 		DatabaseManager.Instance.ExtendLogin ();
 		
-		LoadOnlineMissionData(delegate(bool iSuccess)
+		LoadOnlineMissionData(delegate(bool isSuccess)
 		{
 			DatabaseManager.Instance.EndLoginExtension ();
 		});
