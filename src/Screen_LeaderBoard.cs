@@ -192,9 +192,9 @@ public class Screen_LeaderBoard : ProjectScreenBase
 
 			if (playerProgressionFacade.Instance != null)
 			{
-				float dbScore = playerProgressionFacade.Instance._pCurrentMissionHighScore;
+				float highScore = playerProgressionFacade.Instance._pCurrentMissionHighScore;
 				if (_scoreLabel != null)
-					_scoreLabel.text = dbScore.ToString ("N0", CultureInfo.InvariantCulture);
+					_scoreLabel.text = highScore.ToString ("N0", CultureInfo.InvariantCulture);
 			}
 
 			_fbPanelRef.SetActive(true);
