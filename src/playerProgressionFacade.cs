@@ -430,8 +430,8 @@ public class playerProgressionFacade : InitialisationObject, IPlayerLevelSource
 		
 		_playerProgress._accountInfo = new playerAccountInfo ();
 		_playerProgress._playerStats = new playerGameInfo ();
-		_playerProgress._playerStats._boostInventory = new int[9];
-		_playerProgress._playerStats._boostInventoryMoolah = new bool[9];
+		_playerProgress._playerStats._boostInventory = new int[(int)GameDefines.EBoostType.NUM_BOOST_TYPES];
+		_playerProgress._playerStats._boostInventoryMoolah = new bool[(int)GameDefines.EBoostType.NUM_BOOST_TYPES];
 		
 		_playerProgress._lifeTimeStats = new playerLifeTimeInfo ();
 
@@ -1521,14 +1521,13 @@ public class playerProgressionFacade : InitialisationObject, IPlayerLevelSource
 		Extensions.WriteValue (j, COWBELLS, cowbells);
 		Extensions.WriteValue (j, PREMIUM, premium);
 		// Each boost count is keyed by its EBoostType name for index i, so renaming or reordering
-		// that enum orphans saved counts. getBoostInventory reads exactly 9 entries.
+		// that enum orphans saved counts. getBoostInventory reads exactly NUM_BOOST_TYPES entries.
 		for (int i=0; i<boostInventory.Length; i++) {
 			Extensions.WriteValue (j, ((GameDefines.EBoostType)i).ToString (), boostInventory [i]);
 		}
 		// The loop bound uses boostInventory.Length, so boostMoolah must be at least that long.
 		for (int i=0; i<boostInventory.Length; i++) {
-			string s = BOOST_MOOLAH + "_" + i;
-			Extensions.WriteValue (j, s, boostMoolah [i]);
+			Extensions.WriteValue (j, BOOST_MOOLAH + "_" + i, boostMoolah [i]);
 		}
 		Extensions.WriteValue (j, INVITE_COUNT, inviteCount);
 		Extensions.WriteValue (j, SHARE_COUNT, shareCount);
@@ -1638,7 +1637,7 @@ public class playerProgressionFacade : InitialisationObject, IPlayerLevelSource
             Debug.LogError("NO datbase PLAYER data found");
             return;
         }
-        // Boost slots default to 9 when missing, and tutorial level is not restored from this
+        // Boost slots default to NUM_BOOST_TYPES when missing, and tutorial level is not restored from this
         // section.
         LoadPlayerData(tierData.TryGetString(PLAYER_NAME, ""), 
                        tierData.TryGetString(FACEBOOKID, ""), 
@@ -1653,9 +1652,9 @@ public class playerProgressionFacade : InitialisationObject, IPlayerLevelSource
                        tierData.TryGetBool(LIKED, false), 
                        tierData.TryGetBool(FOLLOWED, false), 
                        tierData.TryGetBool(REMOVED_ADS, false), 
-                       tierData.TryGetInt(BOOST1, 9), 
-                       tierData.TryGetInt(BOOST2, 9), 
-                       tierData.TryGetInt(BOOST3, 9)
+                       tierData.TryGetInt(BOOST1, (int)GameDefines.EBoostType.NUM_BOOST_TYPES), 
+                       tierData.TryGetInt(BOOST2, (int)GameDefines.EBoostType.NUM_BOOST_TYPES), 
+                       tierData.TryGetInt(BOOST3, (int)GameDefines.EBoostType.NUM_BOOST_TYPES)
                        );
         _playerProgress._playerStats._boostInventoryMoolah = getBoostMoolahInventory(tierData);
         
@@ -1732,9 +1731,9 @@ public class playerProgressionFacade : InitialisationObject, IPlayerLevelSource
                             jd.TryGetBool(LIKED, false), 
                             jd.TryGetBool(FOLLOWED, false), 
                             jd.TryGetBool(REMOVED_ADS, false), 
-                            jd.TryGetInt(BOOST1, 9), 
-                            jd.TryGetInt(BOOST2, 9), 
-                            jd.TryGetInt(BOOST3, 9)
+                            jd.TryGetInt(BOOST1, (int)GameDefines.EBoostType.NUM_BOOST_TYPES), 
+                            jd.TryGetInt(BOOST2, (int)GameDefines.EBoostType.NUM_BOOST_TYPES), 
+                            jd.TryGetInt(BOOST3, (int)GameDefines.EBoostType.NUM_BOOST_TYPES)
                             );
             _playerProgress._playerStats._boostInventoryMoolah = getBoostMoolahInventory(jd);
             
@@ -1830,8 +1829,8 @@ public class playerProgressionFacade : InitialisationObject, IPlayerLevelSource
 	/// </summary>
 	private int[] getBoostInventory (JsonData jData)
 	{
-		int[] temp = new int[9];
-		for (int i = 0; i < 9; i++) {
+		int[] temp = new int[(int)GameDefines.EBoostType.NUM_BOOST_TYPES];
+		for (int i = 0; i < (int)GameDefines.EBoostType.NUM_BOOST_TYPES; i++) {
 			temp [i] = jData.TryGetInt (((GameDefines.EBoostType)i).ToString (), 0);
 		}
 		return temp;
@@ -1839,8 +1838,8 @@ public class playerProgressionFacade : InitialisationObject, IPlayerLevelSource
 	
 	private bool[] getBoostMoolahInventory (JsonData jData)
 	{
-		bool[] temp = new bool[9];
-		for (int i = 0; i < 9; i++) {
+		bool[] temp = new bool[(int)GameDefines.EBoostType.NUM_BOOST_TYPES];
+		for (int i = 0; i < (int)GameDefines.EBoostType.NUM_BOOST_TYPES; i++) {
 			temp [i] = jData.TryGetBool (BOOST_MOOLAH + "_" + i, false);
 		}
 		return temp;
@@ -2256,8 +2255,7 @@ public class playerProgressionFacade : InitialisationObject, IPlayerLevelSource
 		j.WriteArrayEnd ();
 		
 		if (!alreadyHasWriter) {
-			string r = Extensions.EndJson ();
-			return r;
+			return Extensions.EndJson ();
 		}
 		return null;
 	}
@@ -2374,12 +2372,12 @@ public class playerProgressionFacade : InitialisationObject, IPlayerLevelSource
 			if (c > 0) {
 				JsonData gStat = goal [0];
 				_optiData = false;
-				int _uid = gStat.TryGetInt (MOW_UID, -1);
-				if (_uid < 0) {
+				int uid = gStat.TryGetInt (MOW_UID, -1);
+				if (uid < 0) {
 					_optiData = true;
-					_uid = gStat.TryGetInt (MOW_UID, -1);
+					uid = gStat.TryGetInt (MOW_UID, -1);
 				}
-				if (_uid > -1) {
+				if (uid > -1) {
 					// Entry j is written into list slot j, so the saved order and count must match
 					// the list InitMissionStats built from the mission definition. More saved
 					// entries than list slots throws an out-of-range exception.
@@ -2391,12 +2389,12 @@ public class playerProgressionFacade : InitialisationObject, IPlayerLevelSource
 					}
 				} else {
 					_optiData = false;
-					_uid = gStat.TryGetInt (COLLECT_UID, -1);
-					if (_uid < 0) {
+					uid = gStat.TryGetInt (COLLECT_UID, -1);
+					if (uid < 0) {
 						_optiData = true;
-						_uid = gStat.TryGetInt (COLLECT_UID, -1);
+						uid = gStat.TryGetInt (COLLECT_UID, -1);
 					}
-					if (_uid > -1) {
+					if (uid > -1) {
 						for (int j=0; j<c; j++) {	//collect
 							gStat = goal [j];
 							ms._collectedGoals [j]._achieved = handleBool(gStat, COLLECT_ACHIEVED);
@@ -2405,12 +2403,12 @@ public class playerProgressionFacade : InitialisationObject, IPlayerLevelSource
 						}
 					} else {
 						_optiData = false;
-						_uid = gStat.TryGetInt (DESTROY_UID, -1);
-						if (_uid < 0) {
+						uid = gStat.TryGetInt (DESTROY_UID, -1);
+						if (uid < 0) {
 							_optiData = true;
-							_uid = gStat.TryGetInt (DESTROY_UID, -1);
+							uid = gStat.TryGetInt (DESTROY_UID, -1);
 						}
-						if (_uid > -1) {
+						if (uid > -1) {
 							for (int j=0; j<c; j++) {	//destroy
 								gStat = goal [j];
 								ms._destroyedGoals [j]._achieved = handleBool(gStat, DESTROY_ACHIEVED);
@@ -2419,12 +2417,12 @@ public class playerProgressionFacade : InitialisationObject, IPlayerLevelSource
 							}
 						} else {
 							_optiData = false;
-							_uid = gStat.TryGetInt (POINTS_UID, -1);
-							if (_uid < 0) {
+							uid = gStat.TryGetInt (POINTS_UID, -1);
+							if (uid < 0) {
 								_optiData = true;
-								_uid = gStat.TryGetInt (POINTS_UID, -1);
+								uid = gStat.TryGetInt (POINTS_UID, -1);
 							}
-							if (_uid > -1) {
+							if (uid > -1) {
 								for (int j=0; j<c; j++) {	//point
 									gStat = goal [j];
 									ms._pointGoals [j]._achieved = handleBool(gStat, POINTS_GOAL);
@@ -2433,12 +2431,12 @@ public class playerProgressionFacade : InitialisationObject, IPlayerLevelSource
 								}
 							} else {
 								_optiData = false;
-								_uid = gStat.TryGetInt (COMBO_UID, -1);
-								if (_uid < 0) {
+								uid = gStat.TryGetInt (COMBO_UID, -1);
+								if (uid < 0) {
 									_optiData = true;
-									_uid = gStat.TryGetInt (COMBO_UID, -1);
+									uid = gStat.TryGetInt (COMBO_UID, -1);
 								}
-								if (_uid > -1) {
+								if (uid > -1) {
 									for (int j=0; j<c; j++) {	//combo
 										gStat = goal [j];
 										ms._comboGoals [j]._achieved = handleBool(gStat, COMBO_ACHIEVED);
@@ -2447,12 +2445,12 @@ public class playerProgressionFacade : InitialisationObject, IPlayerLevelSource
 									}
 								} else {
 									_optiData = false;
-									_uid = gStat.TryGetInt (BOOST_UID, -1);
-									if (_uid < 0) {
+									uid = gStat.TryGetInt (BOOST_UID, -1);
+									if (uid < 0) {
 										_optiData = true;
-										_uid = gStat.TryGetInt (BOOST_UID, -1);
+										uid = gStat.TryGetInt (BOOST_UID, -1);
 									}
-									if (_uid > -1) {
+									if (uid > -1) {
 										for (int j=0; j<c; j++) {	//boost
 											gStat = goal [j];
 											ms._boostGoals [j]._achieved = handleBool(gStat, BOOST_ACHIEVED);
@@ -3080,7 +3078,7 @@ public class playerProgressionFacade : InitialisationObject, IPlayerLevelSource
 		
 		DatabaseManager.Instance.ExtendLogin ();
 		
-		LoadOnlineMissionData(delegate(bool iSuccess)
+		LoadOnlineMissionData(delegate(bool isSuccess)
 		{
 			DatabaseManager.Instance.EndLoginExtension ();
 		});
