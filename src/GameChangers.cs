@@ -203,8 +203,8 @@ public static class GameChangers
                     }
                     else
                     {
-                        // NOTE: isBuyPressed is true whenever the user clicked UBYV.
-                        // We should only bring back the background if this game changer is part of a popup tip and the user did NOT click UBYV
+                        // NOTE: isBuyPressed is true whenever the user clicked BUY.
+                        // We should only bring back the background if this game changer is part of a popup tip and the user did NOT click BUY
 
                         if (!isBuyPressed && isHidePopupBackgrounds)
                         {
