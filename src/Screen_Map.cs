@@ -440,7 +440,6 @@ public class Screen_Map : ProjectScreenBase
 		Vector3 buttonPos = _missionButtons[bestIndex].transform.position;
 		Vector3 localPos = _scrollTransform.InverseTransformPoint(buttonPos);
 
-
 		_targetY = currentPos.y - localPos.y;
 		_scrollStartTime = RealTime.time;
 		_scrollingMap = true;

@@ -43,8 +43,6 @@ public class Screen_TutorialStrip : ScreenBase
 			
 		}
 		
-		
-		
 		ShowPage(GameDefines.GlobalDefines._pCurrentMissionIndex);
 	}
 	
